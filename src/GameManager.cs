@@ -252,7 +252,7 @@ public class GameManager : MonoBehaviour
         CreateLocalNotifications();
     }
 
-    public void ChangeCoinsCount(int count, bool isClothesBuyed)
+    public void ChangeCoinsCount(int count, bool isClothesBuyed = false)
     {
         CurrentCoins += count;
         if (isClothesBuyed)
@@ -261,7 +261,7 @@ public class GameManager : MonoBehaviour
             MusicManager.PlayOneShot(Room_AudioClipType.CashBox2);
     }
 
-    public void ChangeCrystalsCount(int count, bool isClothesBuyed)
+    public void ChangeCrystalsCount(int count, bool isClothesBuyed = false)
     {
         CurrentCrystals += count;
         if (isClothesBuyed)

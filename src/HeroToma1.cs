@@ -227,7 +227,7 @@ public class HeroToma1 : HeroBase
 
 			// Near the end of a match (5 or fewer steps, or under 15 seconds) only "Eyes Moving"
 			// is offered.
-			if ((Match3_Manager.Instance.GameType == Match3_GameType.Steps && Match3_Manager.Instance.Steps <= 5)
+			if ((Match3_Manager.Instance.GameType == Match3_GameType.Step && Match3_Manager.Instance.Steps <= 5)
 				|| (Match3_Manager.Instance.GameType == Match3_GameType.Time && Match3_Manager.Instance.TimeGame < 15f))
 			{
 				list.Add("Eyes Moving");

@@ -308,7 +308,7 @@ public class HeroToma2 : HeroBase
 					"Tablet", "Ball", "Laugh1"
 				};
 			}
-			else if (GameManager.SpriteSet == Match3_Item_Sprite_Set.Food3)
+			else if (GameManager.SpriteSet == Match3_Item_Sprite_Set.Food)
 			{
 				list = new List<string>
 				{

@@ -27,7 +27,7 @@ public class Match3_EffectsManager : MonoBehaviour {
 	/// Bolts are parented to the field rather than this manager, so they follow the field's
 	/// transform. _instance serves only as a gate here.
 	/// </summary>
-	public static void SetElectricBolt(Vector3 worldPosition, int length, bool vertical)
+	public static void SetElectricBolt(Vector3 worldPosition, int length, bool vertical = false)
 	{
 		if (_instance == null)
 			return;

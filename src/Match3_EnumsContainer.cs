@@ -573,3 +573,37 @@ public static class Match3_EnumsContainer
         }
     }
 }
+
+public enum Match3_Item_Type { Null, First, Second, Third, Fourth, Fifth, Sixth }
+
+/// <summary>
+/// Ordered from weakest to strongest: the upgrade rule returns the larger of two values.
+/// </summary>
+public enum Match3_Item_Bonus { Null, HorizontalLine, VerticalLine, HorizontalVerticalLines, TypeDetonator }
+
+public enum Match3_Item_Block { Null, Coloring }
+
+public enum Match3_Item_State { Stay, Move, Hide }
+
+/// <summary>
+/// The set of pictures the items of a round use; it is boxed and unboxed as int.
+/// </summary>
+public enum Match3_Item_Sprite_Set : int { Food, Education, Smile, Health }
+
+public enum Match3_Cell_Type { Null, Empty, Random, First, Second, Third, Fourth, Fifth, Sixth }
+
+public enum Match3_Cell_Block { Null, Wall, Box, Ice, Chain, Plant }
+
+public enum Match3_Direction { Top, Right, Bottom, Left }
+
+/// <summary>
+/// None is the state before the first round, so the first switch to Play is a change.
+/// </summary>
+public enum Match3_GameState { None, Play, Pause, Dead }
+
+/// <summary>
+/// The numbers are the map files' gametype attribute.
+/// </summary>
+public enum Match3_GameType { Step = 0, Time = 1 }
+
+public enum Match3_PlayerBonus { None, Bonus1, Bonus2, Bonus3, Bonus4, Bonus5 }

@@ -327,7 +327,7 @@ public class MusicManager : MonoBehaviour
         {
             // Normal items share one batched swap sound; bonus items play their own explosion clip
             // straight away.
-            if(item.bonus == Match3_Item_Type.Normal)
+            if(item.bonus == Match3_Item_Bonus.Null)
             {
                 _flagSwitchSuccess = true;
             }
@@ -347,7 +347,7 @@ public class MusicManager : MonoBehaviour
     // Событие "Улучшение бонуса"
     private void OnMatch3_ItemBonusUpgrade(Match3.Match3_Item item)
     {
-        if(item != null && item.bonus != Match3_Item_Type.Normal)
+        if(item != null && item.bonus != Match3_Item_Bonus.Null)
         {
             PlayOneShot(_soundItemBonusUpgrade);
         }

@@ -124,3 +124,20 @@ public static class Room_EnumsContainer
 		}
 	}
 }
+
+public enum Room_AudioClipType { ClickButton, CashBox, CashBox2, CashBoxFail, GiftSoundOpenMenu, ExplodeBonus1, ExplodeBonus2, ExplodeBonus3, ExplodeBonus4, FailSound, Lose, Win, CrashBox }
+
+public enum Room_BonusType { Coins, Crystals, Bonus1, Bonus2, Bonus3, Bonus4, Bonus5 }
+
+public enum Room_ClothesType { Hats, Glasses, Mouth, Clothes }
+
+public enum Room_Currency { Coins, Crystals }
+
+public enum Room_InteriorType { Wall, Floor, Carpet, Window }
+
+public enum Room_ShopSection { Interior, ClothesToma1, ClothesToma2, ClothesToma4 }
+
+namespace Room
+{
+	public enum PopupType { Gift, LevelUpBonuses, Lose, Message, Settings, Shop, ShopBonuses, ShopClothes, ShopInterior, StartGame, Win }
+}

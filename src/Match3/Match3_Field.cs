@@ -308,7 +308,7 @@ namespace Match3
                 {
                     Match3_Manager.Instance.Win();
                 }
-                else if (Match3_Manager.Instance.GameType == Match3_GameType.Steps &&    // if player dont have steps and dont completed tasks
+                else if (Match3_Manager.Instance.GameType == Match3_GameType.Step &&    // if player dont have steps and dont completed tasks
                          Match3_Manager.Instance.Steps <= 0)
                 {
                     Match3_Manager.Instance.Lose();

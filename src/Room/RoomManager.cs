@@ -118,7 +118,7 @@ namespace Room
 		{
 			// Polls every 5 seconds until the board exists and is in the Game state, so gifts only
 			// appear once play has started.
-			while (Match3_Manager.Instance == null || Match3_Manager.Instance.GameState != GameState.Game)
+			while (Match3_Manager.Instance == null || Match3_Manager.Instance.GameState != Match3_GameState.Play)
 			{
 				yield return new WaitForSeconds(5.0f);
 			}

@@ -1,0 +1,139 @@
+// Stand-in for Unity's built-in components and assets. Renderers, audio, particles, animators,
+// cameras and colliders keep their state and draw, play or simulate nothing; textures are blank.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        /// <summary>A valid 1x1 PNG: the blank picture every placeholder stands for.</summary>
+        internal static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public bool LoadImage(byte[] data)
+        {
+            // PNG keeps width and height big-endian at bytes 16..23.
+            if (data == null || data.Length < 24 || data[1] != 'P') return false;
+            width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+            height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+            return true;
+        }
+        public byte[] EncodeToPNG() { return BlankPng; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, name = texture != null ? texture.name : "" }; }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
+        public Color color = Color.white;
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public void SetTexture(string name, Texture value) { _textures[name] = value; }
+        public Texture GetTexture(string name) { return _textures.TryGetValue(name, out Texture t) ? t : null; }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length = 1f;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool loop, mute;
+        public float volume = 1f;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = clip != null; }
+        public void Pause() { isPlaying = false; }
+        public void Stop() { isPlaying = false; }
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string name;
+        public bool IsName(string stateName) { return name == stateName; }
+    }
+
+    /// <summary>Keeps its parameters and state name; CrossFade switches the state.</summary>
+    public class Animator : Behaviour
+    {
+        public string state = "";
+        readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
+        readonly HashSet<string> _triggers = new HashSet<string>();
+        public void SetFloat(string name, float value) { _floats[name] = value; }
+        public float GetFloat(string name) { return _floats.TryGetValue(name, out float v) ? v : 0; }
+        public void SetTrigger(string name) { _triggers.Add(name); }
+        public void ResetTrigger(string name) { _triggers.Remove(name); }
+        public bool IsTriggerSet(string name) { return _triggers.Contains(name); }
+        public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material sharedMaterial;
+        public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material()); } set { sharedMaterial = value; } }
+    }
+    public class MeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer { }
+    public class SpriteRenderer : Renderer { public Sprite sprite; }
+
+    public class ParticleSystem : Component
+    {
+        public struct EmitParams { public Vector3 position { get; set; } }
+        public bool isPlaying { get; private set; }
+        public float emissionRate { get; set; }
+        public int emitted { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+        public void Emit(EmitParams emitParams, int count) { emitted += count; }
+    }
+
+    public class ParticleEmitter : Component { public bool emit = true; }
+
+    public class Camera : Behaviour
+    {
+        /// <summary>An orthographic camera over the screen: one world unit a pixel, centred.</summary>
+        public static int screenWidth = 1280, screenHeight = 720;
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            return transform.position + new Vector3(p.x - screenWidth / 2f, p.y - screenHeight / 2f, 0);
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+    }
+
+    public class SphereCollider : Collider
+    {
+        public float radius = 0.5f;
+    }
+
+    internal static class Physics
+    {
+        /// <summary>Trigger contacts: none are simulated.</summary>
+        internal static void Step() { }
+    }
+}

@@ -1,0 +1,133 @@
+// The host: plays the Unity player's part for the game's scripts. It builds each scene the game
+// loads from one small table, runs frames at real-time pace, and passes on the user's input, one
+// command a line (see the README): call Type.Method args, wait S, show, quit.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Player
+{
+    /// <summary>Scene name to its root objects: component type names or prefab paths.</summary>
+    public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
+    {
+        { "Bootstrap", new[] { "Initialization" } },
+        { "MainMenu", new[] { "MainMenuManager" } },
+    };
+
+    static readonly Assembly _game = typeof(Initialization).Assembly;
+    static bool _booted;
+
+    /// <summary>Starts the bootstrap scene; later scenes are built as the game loads them.</summary>
+    public static void Boot()
+    {
+        if (!_booted) SceneManager.sceneLoaded += (scene, mode) => Build(scene.name);
+        _booted = true;
+        Build("Bootstrap");
+    }
+
+    public static List<GameObject> Build(string scene)
+    {
+        if (!Scenes.TryGetValue(scene, out string[] roots)) { Debug.LogError("No scene " + scene); return new List<GameObject>(); }
+        return SceneBuilder.Build(roots.Select(r => r.Contains("/") ? (object)r : FindType(r)).Where(r => r != null));
+    }
+
+    static Type FindType(string name)
+    {
+        return _game.GetTypes().FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t))
+            ?? typeof(GameObject).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
+    }
+
+    /// <summary>Runs one command line and gives what it prints.</summary>
+    public static string Execute(string line)
+    {
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return "";
+        try
+        {
+            switch (words[0])
+            {
+                case "call": return Call(words[1], words.Skip(2).ToArray());
+                case "wait": PlayerLoop.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); return "";
+                case "show": return Show();
+                case "quit": Application.Quit(); return "";
+                default: return "Unknown command " + words[0] + ": call Type.Method args, wait S, show, quit";
+            }
+        }
+        catch (Exception e) { return "Error: " + (e is TargetInvocationException ? e.InnerException : e).Message; }
+    }
+
+    /// <summary>Invokes the method on the live component of that type, as a button or message would.</summary>
+    static string Call(string target, string[] args)
+    {
+        int dot = target.LastIndexOf('.');
+        Type type = FindType(target.Substring(0, dot));
+        string name = target.Substring(dot + 1);
+        Component component = PlayerLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy)
+            ?? PlayerLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c));
+        MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+        if (method == null) return "No method " + target + " with " + args.Length + " arguments";
+        if (component == null && !method.IsStatic) return "No live " + type.Name;
+        object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+        object result = method.Invoke(method.IsStatic ? null : component, values);
+        if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
+        return result == null || result is IEnumerator ? "" : result.ToString();
+    }
+
+    static object Convert(string value, Type type)
+    {
+        if (type.IsEnum) return Enum.Parse(type, value, true);
+        return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The text of every visible label, with its object path: what the screen shows.</summary>
+    static string Show()
+    {
+        StringBuilder text = new StringBuilder();
+        foreach (UILabel label in PlayerLoop.FindAll<UILabel>())
+            if (label.finalAlpha > 0 && !string.IsNullOrEmpty(label.text))
+                text.AppendLine(PathOf(label.transform) + ": " + label.text.Replace("\n", " "));
+        return text.ToString().TrimEnd();
+    }
+
+    static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+
+    public static int Main(string[] args)
+    {
+        Thread reader = new Thread(() =>
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) lock (_input) _input.Enqueue(line);
+            lock (_input) _input.Enqueue("quit");
+        }) { IsBackground = true };
+        Boot();
+        reader.Start();
+        DateTime next = DateTime.UtcNow;
+        while (!PlayerLoop.quitRequested)
+        {
+            string line = null;
+            lock (_input) if (_input.Count > 0) line = _input.Dequeue();
+            if (line != null)
+            {
+                string output = Execute(line);
+                if (output.Length > 0) Console.WriteLine(output);
+                next = DateTime.UtcNow;
+                continue;
+            }
+            PlayerLoop.Frame();
+            next = next.AddSeconds(PlayerLoop.frameTime);
+            TimeSpan sleep = next - DateTime.UtcNow;
+            if (sleep > TimeSpan.Zero) Thread.Sleep(sleep);
+        }
+        return 0;
+    }
+
+    static readonly Queue<string> _input = new Queue<string>();
+}
