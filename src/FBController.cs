@@ -36,6 +36,7 @@ public class FBController : MonoBehaviour
         if (_instance == null)
         {
             _instance = this;
+            _fbapi = SPFacebook.Instance;
             DontDestroyOnLoad(this.gameObject);
         }
         

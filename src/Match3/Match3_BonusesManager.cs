@@ -108,7 +108,7 @@ namespace Match3
                     Match3_Cell cell = UICamera.hoveredObject.GetComponent<Match3_Cell>();
                     if (cell != null)
                     {
-                        item = cell.GetComponent<Match3_Item>();
+                        item = cell.Item;
                     }
                 }
 

@@ -749,6 +749,74 @@ namespace Match3
         }
 
         /// <summary>
+        /// The bolt of a row covers the cells a line bonus hits there, as ExplodeItem walks them
+        /// (no holes, no walls): position is the world centre between the first and the last of
+        /// them, power their span in pixels. False when the item is not on the board or no other
+        /// cell of its row is hit.
+        /// </summary>
+        public bool GetParamsForHorizontalElectricityBolt(Match3_Item item, ref Vector3 position, ref int power)
+        {
+            if (!Match3_Item.isValid(item))
+                return false;
+
+            int firstIndex = -1;
+            int lastIndex = -1;
+            bool haveOtherCell = false;
+            for (int i = 0; i < ColumnCount; i++)
+            {
+                Match3_Cell cell = GetCell(i, item.currentCell.Y);
+                if (cell == null || cell.type == Match3_Cell_Type.Null || cell.block == Match3_Cell_Block.Wall)
+                    continue;
+
+                if (firstIndex < 0)
+                    firstIndex = i;
+                lastIndex = i;
+                if (i != item.currentCell.X)
+                    haveOtherCell = true;
+            }
+
+            if (!haveOtherCell)
+                return false;
+
+            // Cells 1 to 6 of 46 px give a bolt of 276 px centred between cells 1 and 6.
+            position = (GetCell(firstIndex, item.currentCell.Y).transform.position + GetCell(lastIndex, item.currentCell.Y).transform.position) * 0.5f;
+            power = (lastIndex - firstIndex + 1) * Match3_ConstContainer.CELL_SIZE;
+            return true;
+        }
+
+        /// <summary>
+        /// The same for the item's column; the effect turns the bolt upright.
+        /// </summary>
+        public bool GetParamsForVerticalElectricityBolt(Match3_Item item, ref Vector3 position, ref int power)
+        {
+            if (!Match3_Item.isValid(item))
+                return false;
+
+            int firstIndex = -1;
+            int lastIndex = -1;
+            bool haveOtherCell = false;
+            for (int i = 0; i < RowCount; i++)
+            {
+                Match3_Cell cell = GetCell(item.currentCell.X, i);
+                if (cell == null || cell.type == Match3_Cell_Type.Null || cell.block == Match3_Cell_Block.Wall)
+                    continue;
+
+                if (firstIndex < 0)
+                    firstIndex = i;
+                lastIndex = i;
+                if (i != item.currentCell.Y)
+                    haveOtherCell = true;
+            }
+
+            if (!haveOtherCell)
+                return false;
+
+            position = (GetCell(item.currentCell.X, firstIndex).transform.position + GetCell(item.currentCell.X, lastIndex).transform.position) * 0.5f;
+            power = (lastIndex - firstIndex + 1) * Match3_ConstContainer.CELL_SIZE;
+            return true;
+        }
+
+        /// <summary>
         /// Returns false and leaves type unchanged when nothing is left to pick. Outside play mode
         /// a fixed set of six types is used, so editor tools still get a value.
         /// </summary>

@@ -691,6 +691,7 @@ namespace Match3
       // gametype; stepscount, time and experience are optional and stay 0 when absent.
       Match3_MapData mapData = new Match3_MapData();
       Debug.Log("Loading map: " + path);
+      mapData.MapName = path.Substring(path.LastIndexOf('/') + 1);
 
       TextAsset xmlText = Resources.Load(path) as TextAsset;
       XmlDocument xmlObject = new XmlDocument();

@@ -18,7 +18,10 @@ public static class Player
     public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
     {
         { "Bootstrap", new[] { "Initialization" } },
-        { "MainMenu", new[] { "MainMenuManager" } },
+        { "MainMenu", new[] { "MainMenuManager", "MainMenu_TopPositioning", "SettingsManager", "Room/Prefabs/MusicManager" } },
+        { "Tutorial_1", new[] { "Tutorial_1_Manager", "Match3_Manager", "Match3_Field", "Match3_BonusesManager", "Match3_EffectsManager", "Room/Prefabs/MusicManager" } },
+        { "Match3_Room", new[] { "GameManager", "RoomManager", "RoomObject", "Room/Prefabs/GiftManager", "Match3_Manager", "Match3_Field", "Match3_BonusesManager",
+            "Match3_EffectsManager", "NeedsHUDManager", "LevelHUDManager", "TopPanelManager", "Room_TopLinePositioning", "PostingManager", "Purchaser", "Room/Prefabs/MusicManager" } },
     };
 
     static readonly Assembly _game = typeof(Initialization).Assembly;

@@ -144,7 +144,12 @@ namespace UnityEngine
         string _error;
         bool _disposed;
 
-        public WWW(string url) { _request = _client.GetAsync(url); }
+        public WWW(string url)
+        {
+            // A data: URL (the sign-in stand-ins' avatars) holds its bytes itself.
+            if (url.StartsWith("data:")) { _bytes = Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)); _request = Task.FromResult<HttpResponseMessage>(null); return; }
+            _request = _client.GetAsync(url);
+        }
         public WWW(string url, WWWForm form) { _request = _client.PostAsync(url, new FormUrlEncodedContent(form.fields)); }
 
         public bool isDone

@@ -126,7 +126,7 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in _toStart.ToArray())
                 {
                     _toStart.Remove(mb);
-                    if (mb.destroyed || mb.started || !mb.isActiveAndEnabled) continue;
+                    if (mb.destroyed || mb.started || !mb.isActiveAndEnabled || IsQueuedForDestroy(mb.gameObject)) continue;
                     mb.started = true;
                     Messages.Send(mb, "Start");
                 }
