@@ -14,14 +14,18 @@ using UnityEngine.SceneManagement;
 
 public static class Player
 {
-    /// <summary>Scene name to its root objects: component type names or prefab paths.</summary>
+    /// <summary>
+    /// Scene name to its root objects: component type names or prefab paths. "field>Type" puts the
+    /// object under the one an earlier root holds in that field, which starts hidden.
+    /// </summary>
     public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
     {
         { "Bootstrap", new[] { "Initialization" } },
-        { "MainMenu", new[] { "MainMenuManager", "MainMenu_TopPositioning", "SettingsManager", "Room/Prefabs/MusicManager" } },
-        { "Tutorial_1", new[] { "Tutorial_1_Manager", "Match3_Manager", "Match3_Field", "Match3_BonusesManager", "Match3_EffectsManager", "Room/Prefabs/MusicManager" } },
+        { "MainMenu", new[] { "MainMenuManager", "MainMenu_TopPositioning", "SettingsManager", "Purchaser", "Room/Prefabs/MusicManager" } },
+        { "Tutorial_1", new[] { "Tutorial_1_Manager", "RoomManager", "rootMatch3>Match3_Manager", "rootMatch3>Match3_Field", "rootMatch3>Match3_BonusesManager",
+            "rootMatch3>Match3_EffectsManager", "Room/Prefabs/MusicManager" } },
         { "Match3_Room", new[] { "GameManager", "RoomManager", "RoomObject", "Room/Prefabs/GiftManager", "Match3_Manager", "Match3_Field", "Match3_BonusesManager",
-            "Match3_EffectsManager", "NeedsHUDManager", "LevelHUDManager", "TopPanelManager", "Room_TopLinePositioning", "PostingManager", "Purchaser", "Room/Prefabs/MusicManager" } },
+            "Match3_EffectsManager", "NeedsHUDManager", "LevelHUDManager", "TopPanelManager", "Room_TopLinePositioning", "PostingManager", "Room/Prefabs/MusicManager" } },
     };
 
     static readonly Assembly _game = typeof(Initialization).Assembly;
@@ -38,7 +42,38 @@ public static class Player
     public static List<GameObject> Build(string scene)
     {
         if (!Scenes.TryGetValue(scene, out string[] roots)) { Debug.LogError("No scene " + scene); return new List<GameObject>(); }
-        return SceneBuilder.Build(roots.Select(r => r.Contains("/") ? (object)r : FindType(r)).Where(r => r != null));
+        List<GameObject> built = SceneBuilder.Create(roots.Select(r => r.Contains("/") ? (object)r : FindType(r.Substring(r.IndexOf('>') + 1))).Where(r => r != null));
+        for (int i = 0; i < roots.Length; i++)
+        {
+            int arrow = roots[i].IndexOf('>');
+            if (arrow < 0) continue;
+            string field = roots[i].Substring(0, arrow);
+            Transform parent = built.SelectMany(g => g.GetComponents<Component>())
+                .Select(c => c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c) as Component)
+                .First(c => c != null).transform;
+            parent.gameObject.SetActive(false);
+            built[i].transform.SetParent(parent, false);
+            built[i].SetActive(true);
+        }
+        foreach (ManagerBase popup in built.SelectMany(g => g.GetComponentsInChildren<ManagerBase>(true))) Hide(popup);
+        foreach (GameObject go in built) if (go.transform.parent == null) go.SetActive(true);
+        return built;
+    }
+
+    /// <summary>A popup rests hidden: its panel, on its own object, at alpha 0 and its collider off.</summary>
+    static void Hide(ManagerBase popup)
+    {
+        UIPanel panel = popup.GetComponent<UIPanel>() ?? popup.gameObject.AddComponent<UIPanel>();
+        BoxCollider collider = popup.GetComponent<BoxCollider>() ?? popup.gameObject.AddComponent<BoxCollider>();
+        panel.alpha = 0;
+        collider.enabled = false;
+        foreach (string name in new[] { "_panel", "_collider" })
+        {
+            FieldInfo field = typeof(ManagerBase).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            Component filled = (Component)field.GetValue(popup);
+            if (filled != null && filled.transform.parent == popup.transform) UnityEngine.Object.DestroyImmediate(filled.gameObject);
+            field.SetValue(popup, name == "_panel" ? panel : (Component)collider);
+        }
     }
 
     static Type FindType(string name)
@@ -63,7 +98,12 @@ public static class Player
                 default: return "Unknown command " + words[0] + ": call Type.Method args, wait S, show, quit";
             }
         }
-        catch (Exception e) { return "Error: " + (e is TargetInvocationException ? e.InnerException : e).Message; }
+        catch (Exception e)
+        {
+            if (e is TargetInvocationException) e = e.InnerException;
+            Console.Error.WriteLine(e);
+            return "Error: " + e.Message;
+        }
     }
 
     /// <summary>Invokes the method on the live component of that type, as a button or message would.</summary>
