@@ -1,27 +1,76 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using GameServer;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from a fresh scene and an empty persistent folder; static singletons outlive
-/// a scene, so the tests run one at a time.
+/// Each test starts from a fresh scene, an empty persistent folder and a new game server
+/// stand-in, which the game reaches through the proxy setting; static singletons outlive a scene,
+/// so the tests run one at a time.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
     static readonly string Data = Path.Combine(Path.GetTempPath(), "toma-tests-" + Environment.ProcessId);
+    static readonly int Port = FreePort();
+    protected readonly GameServerStandIn server;
+
+    static GameTest()
+    {
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Port);
+        UnityEngine.Random.InitState(1);
+    }
 
     protected GameTest()
     {
         PlayerLoop.Reset();
         if (Directory.Exists(Data)) Directory.Delete(Data, true);
         Application.persistentDataPath = Data;
+        server = GameServerStandIn.Start(Port);
     }
 
     public virtual void Dispose()
     {
         PlayerLoop.Reset();
+        server.Stop();
     }
+
+    static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// <summary>Boots to the menu and lets the server's progress load.</summary>
+    protected static void Boot()
+    {
+        Player.Boot();
+        PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu" && !NetManager.Instance.isCoroutineLoadWorking, 5);
+    }
+
+    /// <summary>Enters the room with this progress, as Play does once the tutorial is finished.</summary>
+    protected static void EnterRoom(ProgressData progress = null)
+    {
+        Boot();
+        if (progress == null) DataLoader.LoadDefaultProgress(out progress);
+        progress.tutorial1Finished = true;
+        DataLoader.LoadedProgressData = progress;
+        SceneManager.LoadScene("Match3_Room");
+        PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Match3_Room", 1);
+        PlayerLoop.RunFor(0.5f);
+    }
+
+    protected static T Find<T>() { return PlayerLoop.FindAll<T>().First(); }
+
+    protected static string Run(string line) { return Player.Execute(line); }
 }
