@@ -55,7 +55,9 @@ public abstract class GameTest : IDisposable
     protected static void Boot()
     {
         Player.Boot();
-        PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu" && !NetManager.Instance.isCoroutineLoadWorking, 5);
+        PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 1);
+        PlayerLoop.RunFor(0.1f);
+        PlayerLoop.RunUntil(() => !NetManager.Instance.isCoroutineLoadWorking, 5);
     }
 
     /// <summary>Enters the room with this progress, as Play does once the tutorial is finished.</summary>

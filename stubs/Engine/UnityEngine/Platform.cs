@@ -30,7 +30,7 @@ namespace UnityEngine
                 Directory.CreateDirectory(_dataPath);
                 return _dataPath;
             }
-            set { _dataPath = value; PlayerPrefs.Reload(); }
+            set { _dataPath = value; Directory.CreateDirectory(value); PlayerPrefs.Reload(); }
         }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isPlaying { get { return true; } }
@@ -149,8 +149,26 @@ namespace UnityEngine
             // A data: URL (the sign-in stand-ins' avatars) holds its bytes itself.
             if (url.StartsWith("data:")) { _bytes = Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)); _request = Task.FromResult<HttpResponseMessage>(null); return; }
             _request = _client.GetAsync(url);
+            lock (_pending) _pending.Add(_request);
         }
-        public WWW(string url, WWWForm form) { _request = _client.PostAsync(url, new FormUrlEncodedContent(form.fields)); }
+        public WWW(string url, WWWForm form)
+        {
+            _request = _client.PostAsync(url, new FormUrlEncodedContent(form.fields));
+            lock (_pending) _pending.Add(_request);
+        }
+
+        static readonly List<Task> _pending = new List<Task>();
+
+        /// <summary>
+        /// The frame loop waits for requests in flight, so a request takes one frame whatever the
+        /// pace of the frames: runs of game time stay deterministic.
+        /// </summary>
+        internal static void WaitPending()
+        {
+            Task[] pending;
+            lock (_pending) { pending = _pending.ToArray(); _pending.Clear(); }
+            if (pending.Length > 0) Task.WaitAll(pending.Select(t => t.ContinueWith(_ => { })).ToArray(), TimeSpan.FromSeconds(10));
+        }
 
         public bool isDone
         {

@@ -146,6 +146,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.realtimeSinceStartup += frameTime;
             Time.frameCount++;
+            WWW.WaitPending();
             RunStarts();
             _fixedAccumulator += Time.deltaTime;
             while (_fixedAccumulator >= Time.fixedDeltaTime - 1e-6f && Time.fixedDeltaTime > 0)
