@@ -51,6 +51,7 @@ public class VKController : MonoBehaviour
 		if( _instance == null )
 		{
 			_instance = this;
+			_vkapi = VkApi.VkApiInstance;
 			DontDestroyOnLoad(this.gameObject);
 		}
 		else if( _instance != this )

@@ -34,6 +34,20 @@ public abstract class GameTest : IDisposable
         if (Directory.Exists(Data)) Directory.Delete(Data, true);
         Application.persistentDataPath = Data;
         server = GameServerStandIn.Start(Port);
+        ResetStatics();
+    }
+
+    /// <summary>Static state of the game that outlives a scene, as a new process starts it.</summary>
+    static void ResetStatics()
+    {
+        System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        typeof(VKController).GetProperty("IsAuntificated", all).SetValue(null, false);
+        typeof(Room.PostingManager).GetField("isActive", all)?.SetValue(null, false);
+        typeof(Room.PostingManager).GetProperty("isActive", all)?.SetValue(null, false);
+        foreach (string e in new[] { "OnStarted", "OnFinished" }) typeof(Room.PostingManager).GetField(e, all).SetValue(null, null);
+        GameManager.isTutorial = false;
+        GameManager.PlayerBonus1 = GameManager.PlayerBonus2 = GameManager.PlayerBonus3 = Match3_PlayerBonus.None;
+        DataLoader.LoadedProgressData = null;
     }
 
     public virtual void Dispose()
@@ -75,4 +89,9 @@ public abstract class GameTest : IDisposable
     protected static T Find<T>() { return PlayerLoop.FindAll<T>().First(); }
 
     protected static string Run(string line) { return Player.Execute(line); }
+
+    protected static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+    }
 }
