@@ -82,6 +82,7 @@ public class ServiceTests : GameTest
     public void DailyGiftIsAskedAtRoomStartGrantedBySavedPopupAndOnceADay()
     {
         EnterRoom();
+        UnityEngine.Random.InitState(3);
         Match3.Match3_Manager.Instance.LoadMap("Match3/Maps/Map1");
         GiftManager gift = Find<GiftManager>();
         Assert.True(PlayerLoop.RunUntil(() => gift.isVisible, 15));

@@ -84,6 +84,8 @@ public class UIButtonColor : MonoBehaviour
     public virtual void SetState(State state, bool instant) { this.state = state; }
 }
 
+/// <summary>A button takes clicks through its collider, so it always carries one.</summary>
+[RequireComponent(typeof(BoxCollider))]
 public class UIButton : UIButtonColor
 {
     string _normalSprite = "";
