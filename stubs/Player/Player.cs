@@ -89,6 +89,7 @@ public static class Player
         if (words.Length == 0) return "";
         try
         {
+            PlayerLoop.RunStarts();
             switch (words[0])
             {
                 case "call": return Call(words[1], words.Skip(2).ToArray());
@@ -161,6 +162,8 @@ public static class Player
             {
                 string output = Execute(line);
                 if (output.Length > 0) Console.WriteLine(output);
+                // A scene the command loads is there for the next command.
+                if (!PlayerLoop.quitRequested) PlayerLoop.Frame();
                 next = DateTime.UtcNow;
                 continue;
             }

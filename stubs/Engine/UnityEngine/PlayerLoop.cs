@@ -120,7 +120,8 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        static void RunStarts()
+        /// <summary>Calls Start on what is new, as Unity does before it handles input.</summary>
+        public static void RunStarts()
         {
             for (int pass = 0; pass < 10 && _toStart.Count > 0; pass++)
                 foreach (MonoBehaviour mb in _toStart.ToArray())
