@@ -1187,9 +1187,9 @@ namespace Match3
             }
 
             // The move is reported before matching, so the step is counted even when no match
-            // follows.
+            // follows; with no match to animate, the end of the round is checked at once.
             Match3_Manager.Instance.WasMovedItem(null);
-            CheckDirtyItems();	// check dirty items
+            OnMovingItemsFinished();	// check dirty items, then the end of the round
         }
 
         public void UpdateCellNeighbors(List<Match3_Cell> list)
@@ -1273,9 +1273,8 @@ namespace Match3
             if (listCanMovingItems != null && listCanMovingItems.Count > 0)
             {
                 _isHelpShowing = true;
-                // Range with ints excludes the upper bound, so the last listed item is never
-                // chosen. With one item the range is (0, 0), which yields 0.
-                _isHelpingItem = listCanMovingItems[UnityEngine.Random.Range(0, listCanMovingItems.Count - 1)];
+                // Range with ints excludes the upper bound, so any listed item can be chosen.
+                _isHelpingItem = listCanMovingItems[UnityEngine.Random.Range(0, listCanMovingItems.Count)];
                 _isHelpingItem.ShowHelp();
             }
         }
