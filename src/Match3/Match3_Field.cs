@@ -756,32 +756,7 @@ namespace Match3
         /// </summary>
         public bool GetParamsForHorizontalElectricityBolt(Match3_Item item, ref Vector3 position, ref int power)
         {
-            if (!Match3_Item.isValid(item))
-                return false;
-
-            int firstIndex = -1;
-            int lastIndex = -1;
-            bool haveOtherCell = false;
-            for (int i = 0; i < ColumnCount; i++)
-            {
-                Match3_Cell cell = GetCell(i, item.currentCell.Y);
-                if (cell == null || cell.type == Match3_Cell_Type.Null || cell.block == Match3_Cell_Block.Wall)
-                    continue;
-
-                if (firstIndex < 0)
-                    firstIndex = i;
-                lastIndex = i;
-                if (i != item.currentCell.X)
-                    haveOtherCell = true;
-            }
-
-            if (!haveOtherCell)
-                return false;
-
-            // Cells 1 to 6 of 46 px give a bolt of 276 px centred between cells 1 and 6.
-            position = (GetCell(firstIndex, item.currentCell.Y).transform.position + GetCell(lastIndex, item.currentCell.Y).transform.position) * 0.5f;
-            power = (lastIndex - firstIndex + 1) * Match3_ConstContainer.CELL_SIZE;
-            return true;
+            return GetParamsForElectricityBolt(item, false, ref position, ref power);
         }
 
         /// <summary>
@@ -789,30 +764,38 @@ namespace Match3
         /// </summary>
         public bool GetParamsForVerticalElectricityBolt(Match3_Item item, ref Vector3 position, ref int power)
         {
+            return GetParamsForElectricityBolt(item, true, ref position, ref power);
+        }
+
+        private bool GetParamsForElectricityBolt(Match3_Item item, bool vertical, ref Vector3 position, ref int power)
+        {
             if (!Match3_Item.isValid(item))
                 return false;
 
-            int firstIndex = -1;
-            int lastIndex = -1;
+            int x = item.currentCell.X;
+            int y = item.currentCell.Y;
+            Match3_Cell first = null;
+            Match3_Cell last = null;
             bool haveOtherCell = false;
-            for (int i = 0; i < RowCount; i++)
+            for (int i = 0; i < (vertical ? RowCount : ColumnCount); i++)
             {
-                Match3_Cell cell = GetCell(item.currentCell.X, i);
+                Match3_Cell cell = vertical ? GetCell(x, i) : GetCell(i, y);
                 if (cell == null || cell.type == Match3_Cell_Type.Null || cell.block == Match3_Cell_Block.Wall)
                     continue;
 
-                if (firstIndex < 0)
-                    firstIndex = i;
-                lastIndex = i;
-                if (i != item.currentCell.Y)
+                if (first == null)
+                    first = cell;
+                last = cell;
+                if (i != (vertical ? y : x))
                     haveOtherCell = true;
             }
 
             if (!haveOtherCell)
                 return false;
 
-            position = (GetCell(item.currentCell.X, firstIndex).transform.position + GetCell(item.currentCell.X, lastIndex).transform.position) * 0.5f;
-            power = (lastIndex - firstIndex + 1) * Match3_ConstContainer.CELL_SIZE;
+            // Cells 1 to 6 of 46 px give a bolt of 276 px centred between cells 1 and 6.
+            position = (first.transform.position + last.transform.position) * 0.5f;
+            power = ((vertical ? last.Y - first.Y : last.X - first.X) + 1) * Match3_ConstContainer.CELL_SIZE;
             return true;
         }
 
