@@ -252,4 +252,13 @@ public class Match3Tests : GameTest
         Assert.Equal(2, Field.GetItemsWithBlockCount(Match3_Cell_Block.Plant));
         Assert.True(Cell(1, 3).block == Match3_Cell_Block.Plant || Cell(0, 2).block == Match3_Cell_Block.Plant);
     }
+
+    [Fact]
+    public void LastStepSpentOnAShiftWithoutMatchLoses()
+    {
+        Load("LastStepShift");
+        Field.MoveRow(0, Match3_Direction.Left, 1);
+        Assert.Equal(0, Manager.Steps);
+        Assert.True(PlayerLoop.RunUntil(() => Find<LosePopup>().isVisible, 3));
+    }
 }
