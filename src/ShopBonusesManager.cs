@@ -394,7 +394,7 @@ public class ShopBonusesManager : ManagerBase
                 new MessageManager.MessageButtonSettings(true, LocalizationManager.Instance.GetText("Room_MessageOK"))
             };
 
-            Room.RoomManager.Instance.ShowPopup(Room.PopupType.Message, 1, args, OnMessageNoCrystalsShow, OnMessageNoCrystalsHide);
+            Room.RoomManager.Instance.ShowPopup(Room.PopupType.Message, _layer + 1, args, OnMessageNoCrystalsShow, OnMessageNoCrystalsHide);
         }
     }
 

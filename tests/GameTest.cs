@@ -48,6 +48,7 @@ public abstract class GameTest : IDisposable
         GameManager.isTutorial = false;
         GameManager.PlayerBonus1 = GameManager.PlayerBonus2 = GameManager.PlayerBonus3 = Match3_PlayerBonus.None;
         DataLoader.LoadedProgressData = null;
+        MessageManager.OnClickButtonOk = MessageManager.OnClickButtonCancel = null;
     }
 
     public virtual void Dispose()
