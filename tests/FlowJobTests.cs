@@ -144,6 +144,7 @@ public class FlowJobTests : GameTest
         Assert.Equal(B.Bonus1, GameManager.PlayerBonus1);
         popup.ClickButtonOK();
         Assert.True(Playing());
+        Assert.Equal("Upgrade_1", Field<UISprite>(Round.bonusesManager, "_spriteBonus1").spriteName);
     }
 
     [Fact]
@@ -194,32 +195,27 @@ public class FlowJobTests : GameTest
         Assert.False(RoomManager.Instance.rootMatch3.gameObject.activeSelf);
     }
 
-    // Physics is not simulated: the test sends OnTriggerEnter as a contact would.
     [Fact]
-    public void TouchOverTheRoomMovesTheGestureSphereAndTwoPointsEndTheGesture()
+    public void GestureFromTheFirstPointToTheSecondMakesTheHeroSmile()
     {
         EnterRoom();
         HeroToma1 hero = (HeroToma1)HeroBase.Instance;
         Transform sphere = Field<GestureMainSphere>(hero, "gestureMainSphere").transform;
         List<GesturePoint> points = Field<List<GesturePoint>>(hero, "_listGesturePoints");
-        List<GesturePoint> entered = Field<List<GesturePoint>>(hero, "_listPoints");
-        points[0].SendMessage("OnTriggerEnter", null); // no finger down
-        Assert.Empty(entered);
+        Vector3 camera = RoomManager.Instance.cameraRoom.transform.position;
+        System.Action<GesturePoint> over = p => Input.mousePosition = p.transform.position - camera + new Vector3(Camera.screenWidth / 2f, Camera.screenHeight / 2f, 0);
+
+        Vector3 rest = sphere.position;
+        over(points[0]); // no finger down: nothing moves
+        PlayerLoop.RunFor(0.1f);
+        Assert.Equal(rest, sphere.position);
 
         UICamera.MouseOrTouch touch = UICamera.GetTouch(0, true);
         PlayerLoop.Frame();
         touch.deltaTime = 0.02f;
-        Input.mousePosition = new Vector3(700, 300, 0);
-        PlayerLoop.Frame();
-        Camera camera = RoomManager.Instance.cameraRoom;
-        Vector3 world = camera.ScreenToWorldPoint(new Vector3(700, 300, camera.transform.position.z));
-        Assert.Equal(new Vector3(world.x, world.y, 0), sphere.position);
-
-        points[0].SendMessage("OnTriggerEnter", null);
-        Assert.Equal(new[] { points[0] }, entered);
-        points[1].SendMessage("OnTriggerEnter", null);
-        Assert.Empty(entered);
-        Assert.True(sphere.position.x < -1000);
+        foreach (GesturePoint point in points) { over(point); PlayerLoop.RunFor(0.1f); }
+        Assert.Equal("Улыбка начало", hero.GetComponent<Animator>().state);
+        Assert.Empty(Field<List<GesturePoint>>(hero, "_listPoints"));
     }
 
     [Fact]

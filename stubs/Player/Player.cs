@@ -24,7 +24,7 @@ public static class Player
         { "MainMenu", new[] { "MainMenuManager", "MainMenu_TopPositioning", "SettingsManager", "Purchaser", "Room/Prefabs/MusicManager" } },
         { "Tutorial_1", new[] { "Tutorial_1_Manager", "RoomManager", "rootMatch3>Match3_Manager", "rootMatch3>Match3_Field", "rootMatch3>Match3_BonusesManager",
             "rootMatch3>Match3_EffectsManager", "Room/Prefabs/MusicManager" } },
-        { "Match3_Room", new[] { "GameManager", "RoomManager", "RoomObject", "Room/Prefabs/GiftManager", "Match3_Manager", "Match3_Field", "Match3_BonusesManager",
+        { "Match3_Room", new[] { "GameManager", "RoomManager", "RoomObject", "Room/Prefabs/GiftManager", "Match3_Manager", "Match3_Field", "rootMatch3>Match3_BonusesManager",
             "Match3_EffectsManager", "NeedsHUDManager", "LevelHUDManager", "TopPanelManager", "Room_TopLinePositioning", "PostingManager", "Room/Prefabs/MusicManager" } },
     };
 

@@ -2,6 +2,7 @@
 // cameras and colliders keep their state and draw, play or simulate nothing; textures are blank.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -126,14 +127,44 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
     }
 
+    /// <summary>The game's sphere colliders are its gesture triggers, so they start as triggers.</summary>
     public class SphereCollider : Collider
     {
         public float radius = 0.5f;
+        public SphereCollider() { isTrigger = true; Physics.spheres.Add(this); }
     }
 
+    /// <summary>
+    /// Trigger contacts only, between sphere colliders (box colliders are the UI's click areas):
+    /// when a sphere comes to overlap a trigger sphere, both get OnTriggerEnter.
+    /// </summary>
     internal static class Physics
     {
-        /// <summary>Trigger contacts: none are simulated.</summary>
-        internal static void Step() { }
+        internal static readonly List<SphereCollider> spheres = new List<SphereCollider>();
+        static HashSet<(Collider, Collider)> _contacts = new HashSet<(Collider, Collider)>();
+
+        internal static void Step()
+        {
+            spheres.RemoveAll(c => c.destroyed);
+            List<SphereCollider> colliders = spheres.Where(c => c.enabled && !c.gameObject.isAsset && c.gameObject.activeInHierarchy).ToList();
+            HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+            foreach (SphereCollider trigger in colliders.Where(c => c.isTrigger))
+                foreach (SphereCollider other in colliders)
+                {
+                    if (other.gameObject == trigger.gameObject || (other.isTrigger && other.GetInstanceID() < trigger.GetInstanceID())) continue;
+                    if (Vector3.Distance(trigger.transform.position, other.transform.position) > Radius(trigger) + Radius(other)) continue;
+                    now.Add((trigger, other));
+                    if (_contacts.Contains((trigger, other))) continue;
+                    trigger.SendMessage("OnTriggerEnter", other);
+                    other.SendMessage("OnTriggerEnter", trigger);
+                }
+            _contacts = now;
+        }
+
+        static float Radius(SphereCollider c)
+        {
+            Vector3 s = c.transform.lossyScale;
+            return c.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+        }
     }
 }
