@@ -268,6 +268,7 @@ public class FlowJobTests : GameTest
     {
         EnterRoom();
         AudioSource music = Field<AudioSource>(Find<MusicManager>(), "_audioSourceMusic");
+        AudioSource sounds = Field<AudioSource>(Find<MusicManager>(), "_audioSourceSounds");
         AudioSource purr = HeroBase.Instance.GetComponent<AudioSource>();
         SettingsManager settings = Find<SettingsManager>();
         Assert.True(music.isPlaying);
@@ -280,10 +281,15 @@ public class FlowJobTests : GameTest
         settings.ClickButtonSound();
         Assert.False(music.isPlaying);
         Assert.True(purr.mute);
+        int heard = sounds.oneShots.Count;
+        Run("call TopPanelManager.ClickButtonADS");
+        Assert.Equal(heard, sounds.oneShots.Count);
         settings.ClickButtonMusic();
         settings.ClickButtonSound();
         Assert.True(music.isPlaying);
         Assert.False(purr.mute);
+        Run("call TopPanelManager.ClickButtonADS");
+        Assert.Same(Field<AudioClip>(Find<MusicManager>(), "_soundCashBox2"), sounds.oneShots.Last());
     }
 
     // Rules the jobs above rest on.

@@ -57,8 +57,10 @@ namespace UnityEngine
         public void Play() { isPlaying = clip != null; }
         public void Pause() { isPlaying = false; }
         public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        /// <summary>The clips played one shot, in order: what would have been heard.</summary>
+        public readonly List<AudioClip> oneShots = new List<AudioClip>();
+        public void PlayOneShot(AudioClip clip) { oneShots.Add(clip); }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { oneShots.Add(clip); }
     }
 
     public struct AnimatorStateInfo
