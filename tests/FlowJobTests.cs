@@ -83,11 +83,12 @@ public class FlowJobTests : GameTest
         return false;
     }
 
-    static void UseBooster(int slot, GameObject releasedOver)
+    // As the Player's user does it: press the slot, move over the target, release.
+    static void UseBooster(int slot, string releasedOver)
     {
-        Round.bonusesManager.PressButtonBonus(slot, true);
-        UICamera.hoveredObject = releasedOver;
-        Round.bonusesManager.PressButtonBonus(slot, false);
+        Run("call Match3_BonusesManager.PressButtonBonus " + slot + " true");
+        Run("hover " + releasedOver);
+        Run("call Match3_BonusesManager.PressButtonBonus " + slot + " false");
         Settle();
     }
 
@@ -157,19 +158,19 @@ public class FlowJobTests : GameTest
         Inventory inventory = GameManager.Instance.inventory;
 
         int score = Round.Score;
-        UseBooster(1, null); // released off the board
+        UseBooster(1, "Match3_Manager"); // released off the board
         Assert.Equal(B.None, Round.PlayerBonus);
         Assert.Equal(2, inventory.GetPlayerBonusCount(B.Bonus2));
         Assert.Equal(score, Round.Score);
 
-        UseBooster(1, At(2, 2).gameObject);
+        UseBooster(1, "Match3_Cell[X=2,Y=2].Item");
         Assert.Equal(1, inventory.GetPlayerBonusCount(B.Bonus2));
         Assert.True(Round.Score - score >= 20 * Board.RowCount);
 
         Match3_Item target = At(4, 4);
         int same = Board.listCells.Count(c => c.Item != null && c.Item.type == target.type);
         score = Round.Score;
-        UseBooster(2, target.gameObject);
+        UseBooster(2, "Match3_Cell[X=4,Y=4].Item");
         Assert.Equal(0, inventory.GetPlayerBonusCount(B.Bonus4));
         Assert.True(Round.Score - score >= 20 * same);
     }
@@ -203,17 +204,18 @@ public class FlowJobTests : GameTest
         Transform sphere = Field<GestureMainSphere>(hero, "gestureMainSphere").transform;
         List<GesturePoint> points = Field<List<GesturePoint>>(hero, "_listGesturePoints");
         Vector3 camera = RoomManager.Instance.cameraRoom.transform.position;
-        System.Action<GesturePoint> over = p => Input.mousePosition = p.transform.position - camera + new Vector3(Camera.screenWidth / 2f, Camera.screenHeight / 2f, 0);
+        System.Func<GesturePoint, string> over = p => string.Format(CultureInfo.InvariantCulture, "{0} {1}",
+            p.transform.position.x - camera.x + Camera.screenWidth / 2f, p.transform.position.y - camera.y + Camera.screenHeight / 2f);
 
         Vector3 rest = sphere.position;
-        over(points[0]); // no finger down: nothing moves
+        Input.mousePosition = points[0].transform.position; // no finger down: nothing moves
         PlayerLoop.RunFor(0.1f);
         Assert.Equal(rest, sphere.position);
 
-        UICamera.MouseOrTouch touch = UICamera.GetTouch(0, true);
+        Run("touch " + over(points[0]));
         PlayerLoop.Frame();
-        touch.deltaTime = 0.02f;
-        foreach (GesturePoint point in points) { over(point); PlayerLoop.RunFor(0.1f); }
+        foreach (GesturePoint point in points) { Run("touch " + over(point)); PlayerLoop.RunFor(0.1f); }
+        Run("release");
         Assert.Equal("Улыбка начало", hero.GetComponent<Animator>().state);
         Assert.Empty(Field<List<GesturePoint>>(hero, "_listPoints"));
     }
@@ -325,7 +327,8 @@ public class FlowJobTests : GameTest
         Assert.True(Playing());
         Settle();
         int score = Round.Score;
-        UseBooster(1, Board.listCells.First(c => c.block != Match3_Cell_Block.Null && c.Item != null).Item.gameObject);
+        Match3_Cell blocked = Board.listCells.First(c => c.block != Match3_Cell_Block.Null && c.Item != null);
+        UseBooster(1, "Match3_Cell[X=" + blocked.X + ",Y=" + blocked.Y + "].Item");
         Assert.Equal(B.None, Round.PlayerBonus);
         Assert.Equal(1, GameManager.Instance.inventory.GetPlayerBonusCount(B.Bonus3));
         Assert.Equal(score, Round.Score);

@@ -44,11 +44,21 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void UnknownCommandsAndTargetsAreAnsweredNotThrown()
+    public void CallReachesTheChosenObjectAndMistakesAreAnswered()
     {
         Boot();
         Assert.StartsWith("Unknown command", Run("jump"));
         Assert.StartsWith("No method", Run("call MainMenuManager.ClickButtonNothing"));
         Assert.StartsWith("No live", Run("call StartGamePopup.ClickButtonOK"));
+
+        Run("call MainMenuManager.ClickButtonPlay");
+        Run("wait 0.1");
+        Run("call Tutorial_1_Manager.ClickButtonStartTutorial");
+        Run("call Tutorial_1_Manager.ClickButtonFood");
+        Run("wait 0.1");
+        Assert.StartsWith("No live", Run("call Match3_Cell[X=9,Y=0].Item.TrySwap Left"));
+        Assert.Equal("True", Run("call Match3_Cell[X=3,Y=3].Item.TrySwap Left"));
+        Run("wait 1");
+        Assert.Contains("_labelStep3: " + LocalizationManager.Instance.GetText("Tutorial_1_Text4"), Run("show"));
     }
 }

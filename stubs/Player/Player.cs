@@ -96,7 +96,10 @@ public static class Player
                 case "wait": PlayerLoop.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); return "";
                 case "show": return Show();
                 case "quit": Application.Quit(); return "";
-                default: return "Unknown command " + words[0] + ": call Type.Method args, wait S, show, quit";
+                case "hover": UICamera.hoveredObject = (Target(words[1] + ".") as Component)?.gameObject; return UICamera.hoveredObject == null ? "No live " + words[1] : "";
+                case "touch": Touch(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)); return "";
+                case "release": UICamera.RemoveTouch(0); return "";
+                default: return "Unknown command " + words[0] + ": call Type.Method args, wait S, show, hover Type, touch X Y, release, quit";
             }
         }
         catch (Exception e)
@@ -107,22 +110,58 @@ public static class Player
         }
     }
 
-    /// <summary>Invokes the method on the live component of that type, as a button or message would.</summary>
+    /// <summary>
+    /// Invokes the method on the live component of that type, as a button or message would.
+    /// "Type[Member=value,…]" picks the one whose members have those values, and members between
+    /// the type and the method lead on to another object: Match3_Cell[X=3,Y=3].Item.TrySwap Left.
+    /// </summary>
     static string Call(string target, string[] args)
     {
-        int dot = target.LastIndexOf('.');
-        Type type = FindType(target.Substring(0, dot));
-        string name = target.Substring(dot + 1);
-        Component component = PlayerLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy)
-            ?? PlayerLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c));
-        MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        string[] path = target.Split('.');
+        Type type = FindType(path[0].Split('[')[0]);
+        string name = path[path.Length - 1];
+        object owner = Target(target);
+        if (owner == null && path.Length > 2) return "No live " + target;
+        Type ownerType = path.Length > 2 ? owner.GetType() : type;
+        MethodInfo method = ownerType.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
             .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
         if (method == null) return "No method " + target + " with " + args.Length + " arguments";
-        if (component == null && !method.IsStatic) return "No live " + type.Name;
+        if (owner == null && !method.IsStatic) return "No live " + path[0];
         object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
-        object result = method.Invoke(method.IsStatic ? null : component, values);
-        if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
+        object result = method.Invoke(method.IsStatic ? null : owner, values);
+        if (result is IEnumerator routine && owner is MonoBehaviour mb) mb.StartCoroutine(routine);
         return result == null || result is IEnumerator ? "" : result.ToString();
+    }
+
+    /// <summary>The object a call's target names, before its method.</summary>
+    static object Target(string target)
+    {
+        string[] path = target.Split('.');
+        string[] selector = path[0].Split('[', ']');
+        Type type = FindType(selector[0]);
+        Func<Component, bool> match = c => type.IsInstanceOfType(c) && (selector.Length < 2 || selector[1].Split(',').All(f =>
+            string.Equals(System.Convert.ToString(Member(c, f.Split('=')[0]), CultureInfo.InvariantCulture), f.Split('=')[1], StringComparison.OrdinalIgnoreCase)));
+        object owner = PlayerLoop.FindAll<Component>().FirstOrDefault(c => match(c) && c.gameObject.activeInHierarchy)
+            ?? PlayerLoop.FindAll<Component>().FirstOrDefault(match);
+        foreach (string member in path.Skip(1).Take(path.Length - 2)) owner = owner == null ? null : Member(owner, member);
+        return owner;
+    }
+
+    /// <summary>A finger down at that screen point, or moved there: the first frame of a touch has no delta time.</summary>
+    static void Touch(float x, float y)
+    {
+        UICamera.MouseOrTouch touch = UICamera.GetTouch(0, false);
+        if (touch == null) touch = UICamera.GetTouch(0, true);
+        else touch.deltaTime = PlayerLoop.frameTime;
+        touch.current = UICamera.hoveredObject;
+        Input.mousePosition = new Vector3(x, y, 0);
+    }
+
+    static object Member(object owner, string name)
+    {
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        Type t = owner.GetType();
+        return t.GetProperty(name, all)?.GetValue(owner) ?? t.GetField(name, all)?.GetValue(owner);
     }
 
     static object Convert(string value, Type type)
