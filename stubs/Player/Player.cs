@@ -1,6 +1,7 @@
 // The host: plays the Unity player's part for the game's scripts. It builds each scene the game
 // loads from one small table, runs frames at real-time pace, and passes on the user's input, one
-// command a line (see the README): call Type.Method args, wait S, show, quit.
+// command a line (see the README): call Type.Method args, wait S, show, hover Target, touch X Y,
+// release, quit.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's built-in components and assets. Renderers, audio, particles, animators,
-// cameras and colliders keep their state and draw, play or simulate nothing; textures are blank.
+// cameras and colliders keep their state and draw or play nothing; textures are blank. Physics
+// gives only trigger contacts between sphere colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
