@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -10,5 +11,12 @@ public class BootTests : GameTest
         Player.Boot();
         PlayerLoop.Frame();
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        UIButton play = (UIButton)typeof(MainMenuManager).GetField("_buttonPlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(PlayerLoop.FindAll<MainMenuManager>().First());
+
+        PlayerLoop.Frame();
+        Assert.True(NetManager.Instance.isCoroutineLoadWorking);
+        Assert.False(play.isEnabled);
+        PlayerLoop.RunFor(0.5f);
+        Assert.True(play.isEnabled);
     }
 }

@@ -54,4 +54,18 @@ public class RoomTests : GameTest
         Match3_Manager.Instance.Win();
         Assert.Equal(Mathf.Clamp01(food + 0.5f), GameManager.Instance.CurrentFood, 3);
     }
+
+    [Fact]
+    public void BackLeavesTheRoundForTheRoom()
+    {
+        EnterRoom();
+        GameManager.Instance.LoadMatch3(Match3_Item_Sprite_Set.Smile);
+        Assert.True(RoomManager.Instance.rootMatch3.gameObject.activeSelf);
+        Assert.True(PlayerLoop.RunUntil(() => Match3_Manager.Instance.GameState == Match3_GameState.Play, 10));
+        float smile = GameManager.Instance.CurrentSmile;
+        Run("call Match3_Manager.ClickButtonBack");
+        Assert.Equal(Match3_GameState.Dead, Match3_Manager.Instance.GameState);
+        Assert.False(RoomManager.Instance.rootMatch3.gameObject.activeSelf);
+        Assert.Equal(smile, GameManager.Instance.CurrentSmile);
+    }
 }

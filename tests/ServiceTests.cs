@@ -86,6 +86,8 @@ public class ServiceTests : GameTest
         Match3.Match3_Manager.Instance.LoadMap("Match3/Maps/Map1");
         GiftManager gift = Find<GiftManager>();
         Assert.True(PlayerLoop.RunUntil(() => gift.isVisible, 15));
+        Assert.Equal("1", Field<UILabel>(gift.listCells[0], "_labelNum").text);
+        Assert.Equal("100", Field<UILabel>(gift.listCells[2], "_labelNum").text);
         int coins = GameManager.Instance.CurrentCoins;
         gift.ClickBoxes();
         Assert.Equal(coins + 50, GameManager.Instance.CurrentCoins);

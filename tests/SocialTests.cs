@@ -22,6 +22,15 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void VKSignsInAgainAtStartWhenItsPrefIsSet()
+    {
+        PlayerPrefs.SetInt("VK", 1);
+        Boot();
+        Assert.True(VKController.IsAuntificated);
+        Assert.False(Field<UIButton>(Find<MainMenuManager>(), "_buttonLoginVK").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void FacebookLoginFromTheMenuHidesTheButtonsAndFillsTheProfile()
     {
         Boot();
