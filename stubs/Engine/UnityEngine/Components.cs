@@ -77,10 +77,8 @@ namespace UnityEngine
         readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         readonly HashSet<string> _triggers = new HashSet<string>();
         public void SetFloat(string name, float value) { _floats[name] = value; }
-        public float GetFloat(string name) { return _floats.TryGetValue(name, out float v) ? v : 0; }
         public void SetTrigger(string name) { _triggers.Add(name); }
         public void ResetTrigger(string name) { _triggers.Remove(name); }
-        public bool IsTriggerSet(string name) { return _triggers.Contains(name); }
         public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
     }

@@ -31,7 +31,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
         public static void Destroy(Object obj) { if (!IsNull(obj)) PlayerLoop.QueueDestroy(obj); }
-        public static void Destroy(Object obj, float t) { Destroy(obj); }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) PlayerLoop.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
@@ -48,21 +47,8 @@ namespace UnityEngine
             if (t != null) { t.position = position; t.rotation = rotation; }
             return copy;
         }
-        public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent); }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (GameObject go in PlayerLoop.SceneObjects())
-                if (go.activeInHierarchy)
-                {
-                    if (type.IsInstanceOfType(go)) return go;
-                    foreach (Component c in go.components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-                }
-            return null;
-        }
     }
 
     public sealed class GameObject : Object
@@ -71,8 +57,6 @@ namespace UnityEngine
         internal bool keepOnLoad;
         internal bool isAsset;
         bool _activeSelf = true;
-        public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
@@ -83,7 +67,6 @@ namespace UnityEngine
             AddComponentInternal(typeof(Transform));
             if (!isAsset) PlayerLoop.Register(this);
         }
-        public GameObject(string name, params Type[] types) : this(name) { foreach (Type t in types) AddComponent(t); }
 
         public Transform transform { get { return (Transform)components[0]; } }
         public GameObject gameObject { get { return this; } }
@@ -134,7 +117,6 @@ namespace UnityEngine
             return null;
         }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> list = new List<T>();
@@ -148,8 +130,6 @@ namespace UnityEngine
             foreach (Component c in components.ToArray())
                 if (c is MonoBehaviour mb && !c.destroyed) Messages.Send(mb, methodName, value);
         }
-
-        public override string name { get { return base.name; } set { base.name = value; } }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -160,11 +140,9 @@ namespace UnityEngine
         public GameObject gameObject { get { return _gameObject; } internal set { _gameObject = value; } }
         public Transform transform { get { return _gameObject.transform; } }
         public override string name { get { return _gameObject != null ? _gameObject.name : base.name; } set { if (_gameObject != null) _gameObject.name = value; else base.name = value; } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return _gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.SendMessage(methodName, value, options); }
     }
@@ -195,8 +173,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
-        public void Invoke(string methodName, float time) { StartCoroutine(Coroutines.InvokeLater(this, methodName, time)); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class Transform : Component, IEnumerable
@@ -227,7 +203,6 @@ namespace UnityEngine
         }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount { get { return _children.Count; } }
-        public Transform GetChild(int i) { return _children[i]; }
         public Transform Find(string n) { return _children.FirstOrDefault(c => c.name == n); }
         public IEnumerator GetEnumerator() { return _children.ToList().GetEnumerator(); }
 
@@ -242,8 +217,6 @@ namespace UnityEngine
             get { return _parent == null ? localPosition : _parent.TransformPoint(localPosition); }
             set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -251,7 +224,6 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : l.x / s.x, s.y == 0 ? 0 : l.y / s.y, s.z == 0 ? 0 : l.z / s.z);
         }
         public void Rotate(float x, float y, float z) { localRotation = localRotation * Quaternion.Euler(x, y, z); }
-        public void Translate(Vector3 v) { position += v; }
 
         internal IEnumerable<GameObject> SelfAndDescendants()
         {

@@ -90,10 +90,6 @@ namespace UnityEngine
         internal static void Reload() { _values = null; }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue; }
         public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
-        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
-        public static void SetString(string key, string value) { Values[key] = value; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() { File.WriteAllLines(FilePath, Values.Select(p => p.Key + "=" + p.Value)); }
     }
 
@@ -201,7 +197,6 @@ namespace UnityEngine
         protected readonly string className;
         public AndroidJavaObject(string className) { this.className = className; }
         public void CallStatic(string methodName, params object[] args) { Console.WriteLine("Android " + className + "." + methodName + "(" + string.Join(", ", args) + ")"); }
-        public void Call(string methodName, params object[] args) { CallStatic(methodName, args); }
         public T GetStatic<T>(string fieldName) { return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className + "." + fieldName) : default(T); }
         public void Dispose() { }
     }

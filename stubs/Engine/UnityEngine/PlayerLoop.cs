@@ -369,12 +369,6 @@ namespace UnityEngine
         }
 
         internal static void Clear() { _running.Clear(); }
-
-        internal static IEnumerator InvokeLater(MonoBehaviour mb, string method, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Messages.Send(mb, method);
-        }
     }
 
     public static class Time
