@@ -24,7 +24,7 @@ public abstract class GameTest : IDisposable
 
     static GameTest()
     {
-        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Port);
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
         UnityEngine.Random.InitState(1);
     }
 

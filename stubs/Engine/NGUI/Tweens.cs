@@ -7,7 +7,6 @@ public class EventDelegate
 {
     public delegate void Callback();
     readonly Callback _callback;
-    public bool oneShot;
     public EventDelegate(Callback call) { _callback = call; }
     public void Execute() { _callback?.Invoke(); }
     public static void Execute(List<EventDelegate> list)
