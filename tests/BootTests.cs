@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -11,7 +10,7 @@ public class BootTests : GameTest
         Player.Boot();
         PlayerLoop.Frame();
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-        UIButton play = (UIButton)typeof(MainMenuManager).GetField("_buttonPlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(PlayerLoop.FindAll<MainMenuManager>().First());
+        UIButton play = Field<UIButton>(Find<MainMenuManager>(), "_buttonPlay");
 
         PlayerLoop.Frame();
         Assert.True(NetManager.Instance.isCoroutineLoadWorking);

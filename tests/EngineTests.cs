@@ -13,7 +13,7 @@ public class EngineTests : GameTest
     {
         Boot();
         MainMenuManager menu = Find<MainMenuManager>();
-        UIButton music = (UIButton)typeof(MainMenuManager).GetField("_buttonMusic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+        UIButton music = Field<UIButton>(menu, "_buttonMusic");
         Assert.Equal("ButtonMusicOn", music.normalSprite);
 
         menu.ClickButtonMusic();
@@ -23,7 +23,7 @@ public class EngineTests : GameTest
         SceneManager.LoadScene("MainMenu");
         PlayerLoop.Frame();
         menu = Find<MainMenuManager>();
-        music = (UIButton)typeof(MainMenuManager).GetField("_buttonMusic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+        music = Field<UIButton>(menu, "_buttonMusic");
         Assert.Equal("ButtonMusicOff", music.normalSprite);
         menu.ClickButtonMusic();
         Assert.Equal("ButtonMusicOn", music.normalSprite);

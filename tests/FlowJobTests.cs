@@ -26,9 +26,7 @@ public class FlowJobTests : GameTest
     static Match3_Field Board { get { return Match3_Field.Instance; } }
     static Match3_Manager Round { get { return Match3_Manager.Instance; } }
     static Match3_Item At(int x, int y) { return Board.listCells.First(c => c.X == x && c.Y == y).Item; }
-    static void Settle() { PlayerLoop.RunUntil(() => Match3_Item.MovingItemsCount == 0 && Match3_Item.HidingItemsCount == 0, 5); }
     static bool Playing() { return PlayerLoop.RunUntil(() => Round.GameState == Match3_GameState.Play, 10); }
-    static T Shown<T>() where T : ManagerBase { T p = Find<T>(); Assert.True(PlayerLoop.RunUntil(() => p.isVisible, 5)); return p; }
     static string Text(string key) { return LocalizationManager.Instance.GetText(key); }
     static bool Scene(string name) { return PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == name, 1); }
     static void StartRound(Match3_Item_Sprite_Set set)
@@ -40,16 +38,6 @@ public class FlowJobTests : GameTest
     }
 
     static B[] Slots() { return new[] { GameManager.PlayerBonus1, GameManager.PlayerBonus2, GameManager.PlayerBonus3 }; }
-
-    // Waits out the scale-in: a message reads visible a frame before it starts.
-    static MessageManager Message(string key = null)
-    {
-        MessageManager message = Find<MessageManager>();
-        PlayerLoop.RunFor(1f);
-        Assert.True(message.isVisible);
-        if (key != null) Assert.Equal(Text(key), Field<UILabel>(message, "_labelText").text);
-        return message;
-    }
 
     // Today's gift is taken first: it shows once a round plays, ahead of the round's popups.
     static void EnterRoomWith(params (B bonus, int count)[] bonuses)

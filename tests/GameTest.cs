@@ -91,6 +91,29 @@ public abstract class GameTest : IDisposable
 
     protected static string Run(string line) { return Player.Execute(line); }
 
+    /// <summary>Waits out a popup's show: its tween starts at the end of the first frame.</summary>
+    protected static T Shown<T>() where T : ManagerBase
+    {
+        T popup = Find<T>();
+        PlayerLoop.Frame();
+        Assert.True(PlayerLoop.RunUntil(() => popup.isVisible, 5), typeof(T).Name);
+        return popup;
+    }
+
+    /// <summary>The message popup once shown, with the text of that key when one is given.</summary>
+    protected static MessageManager Message(string key = null)
+    {
+        MessageManager message = Shown<MessageManager>();
+        if (key != null) Assert.Equal(LocalizationManager.Instance.GetText(key), Field<UILabel>(message, "_labelText").text);
+        return message;
+    }
+
+    /// <summary>Runs until no board item moves or hides.</summary>
+    protected static void Settle()
+    {
+        Assert.True(PlayerLoop.RunUntil(() => Match3.Match3_Item.MovingItemsCount == 0 && Match3.Match3_Item.HidingItemsCount == 0, 10));
+    }
+
     protected static T Field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);

@@ -32,7 +32,6 @@ public class Match3Tests : GameTest
         return PlayerLoop.FindAll<Match3_Item>().Where(i => i.isHideCoroutineWorking).ToList();
     }
 
-    static void Settle() { Assert.True(PlayerLoop.RunUntil(Idle, 10)); }
 
     [Fact]
     public void DragThatLinesUpThreeHidesThemScores60AndRefillsTheColumn()

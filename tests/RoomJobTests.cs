@@ -20,21 +20,6 @@ public class RoomJobTests : GameTest
     // default progress: 500 coins, 15 crystals, level 1, Toma1
     static ProgressData Save(Action<ProgressData> edit) { DataLoader.LoadDefaultProgress(out ProgressData p); edit(p); return p; }
 
-    static T Shown<T>() where T : ManagerBase
-    {
-        T popup = Find<T>();
-        PlayerLoop.Frame(); // the show tween starts at the end of the first frame
-        Assert.True(PlayerLoop.RunUntil(() => popup.isVisible, 3), typeof(T).Name);
-        return popup;
-    }
-
-    static MessageManager Message(string key)
-    {
-        MessageManager m = Shown<MessageManager>();
-        Assert.Equal(LocalizationManager.Instance.GetText(key), Text(m, "_labelText"));
-        return m;
-    }
-
     static void Cancel(MessageManager m) { m.ClickButtonCancel(); PlayerLoop.RunFor(1f); }
     static string Text(object owner, string field) { return Field<UILabel>(owner, field).text; }
     static UIButton Button(object owner, string field) { return Field<UIButton>(owner, field); }
