@@ -292,7 +292,7 @@ namespace UnityEngine
         {
             Coroutine co = new Coroutine { owner = owner };
             if (routine == null) { co.done = true; return co; }
-            if (!owner.isActiveAndEnabled && !owner.gameObject.activeInHierarchy)
+            if (!owner.gameObject.activeInHierarchy)
             {
                 Debug.LogWarning("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 co.done = true;
