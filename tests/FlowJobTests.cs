@@ -184,28 +184,61 @@ public class FlowJobTests : GameTest
         Assert.False(RoomManager.Instance.rootMatch3.gameObject.activeSelf);
     }
 
+    /// <summary>A finger down over the first point, moved over each in turn, then lifted.</summary>
+    static void Stroke(params GesturePoint[] points)
+    {
+        Vector3 camera = RoomManager.Instance.cameraRoom.transform.position;
+        System.Func<GesturePoint, string> over = p => string.Format(CultureInfo.InvariantCulture, "touch {0} {1}",
+            p.transform.position.x - camera.x + Camera.screenWidth / 2f, p.transform.position.y - camera.y + Camera.screenHeight / 2f);
+        Run(over(points[0]));
+        PlayerLoop.Frame();
+        foreach (GesturePoint point in points) { Run(over(point)); PlayerLoop.RunFor(0.1f); }
+        Run("release");
+    }
+
+    static bool Idle(HeroBase hero, string state)
+    {
+        return PlayerLoop.RunUntil(() => hero.GetComponent<Animator>().state == state && !Field<bool>(hero, "_isBusy"), 2);
+    }
+
     [Fact]
     public void GestureFromTheFirstPointToTheSecondMakesTheHeroSmile()
     {
+        UnityEngine.Random.InitState(1);
         EnterRoom();
         HeroToma1 hero = (HeroToma1)HeroBase.Instance;
         Transform sphere = Field<GestureMainSphere>(hero, "gestureMainSphere").transform;
         List<GesturePoint> points = Field<List<GesturePoint>>(hero, "_listGesturePoints");
-        Vector3 camera = RoomManager.Instance.cameraRoom.transform.position;
-        System.Func<GesturePoint, string> over = p => string.Format(CultureInfo.InvariantCulture, "{0} {1}",
-            p.transform.position.x - camera.x + Camera.screenWidth / 2f, p.transform.position.y - camera.y + Camera.screenHeight / 2f);
 
         Vector3 rest = sphere.position;
         Input.mousePosition = points[0].transform.position; // no finger down: nothing moves
         PlayerLoop.RunFor(0.1f);
         Assert.Equal(rest, sphere.position);
 
-        Run("touch " + over(points[0]));
-        PlayerLoop.Frame();
-        foreach (GesturePoint point in points) { Run("touch " + over(point)); PlayerLoop.RunFor(0.1f); }
-        Run("release");
+        Stroke(points.ToArray());
         Assert.Equal("Улыбка начало", hero.GetComponent<Animator>().state);
         Assert.Empty(Field<List<GesturePoint>>(hero, "_listPoints"));
+
+        PlayerLoop.RunFor(30f); // idle activities come and go
+        Assert.True(Idle(hero, "Ожидание"));
+        Stroke(points.ToArray());
+        Assert.Equal("Улыбка начало", hero.GetComponent<Animator>().state);
+    }
+
+    [Fact]
+    public void Toma2JumpsAtAStrokeUpAndRefusesItWhenHungry()
+    {
+        UnityEngine.Random.InitState(1);
+        EnterRoom(Save(p => p.nameOfHero = "Toma2"));
+        HeroToma2 hero = (HeroToma2)HeroBase.Instance;
+        GesturePoint[] up = new[] { "_pointBot", "_pointCenter", "_pointTop" }.Select(n => Field<GesturePoint>(hero, n)).ToArray();
+        Assert.Equal(7, Field<List<GesturePoint>>(hero, "_listGesturePoints").Distinct().Count());
+        Stroke(up);
+        Assert.Equal("Прыжок", hero.GetComponent<Animator>().state);
+        Assert.True(Idle(hero, "Ожидание 1"));
+        GameManager.Instance.CurrentFood = 0.2f;
+        Stroke(up);
+        Assert.StartsWith("Отказ", hero.GetComponent<Animator>().state);
     }
 
     [Fact]

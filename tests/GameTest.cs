@@ -87,6 +87,9 @@ public abstract class GameTest : IDisposable
         PlayerLoop.RunFor(0.5f);
     }
 
+    /// <summary>Default progress (500 coins, 15 crystals, level 1, Toma1) with these changes.</summary>
+    protected static ProgressData Save(Action<ProgressData> edit) { DataLoader.LoadDefaultProgress(out ProgressData p); edit(p); return p; }
+
     protected static T Find<T>() { return PlayerLoop.FindAll<T>().First(); }
 
     protected static string Run(string line) { return Player.Execute(line); }

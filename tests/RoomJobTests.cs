@@ -17,9 +17,6 @@ public class RoomJobTests : GameTest
     static HeroBase Hero { get { return HeroBase.Instance; } }
     static int[] Cash { get { return new[] { Game.CurrentCoins, Game.CurrentCrystals }; } }
 
-    // default progress: 500 coins, 15 crystals, level 1, Toma1
-    static ProgressData Save(Action<ProgressData> edit) { DataLoader.LoadDefaultProgress(out ProgressData p); edit(p); return p; }
-
     static void Cancel(MessageManager m) { m.ClickButtonCancel(); PlayerLoop.RunFor(1f); }
     static string Text(object owner, string field) { return Field<UILabel>(owner, field).text; }
     static UIButton Button(object owner, string field) { return Field<UIButton>(owner, field); }
@@ -31,6 +28,9 @@ public class RoomJobTests : GameTest
         Assert.Equal(health, Game.CurrentHealth, digits);
         Assert.Equal(smile, Game.CurrentSmile, digits);
     }
+
+    /// <summary>The clothes meshes the hero shows.</summary>
+    static string[] Worn() { return Hero.GetComponentsInChildren<SkinnedMeshRenderer>().Select(m => m.name).ToArray(); }
 
     static ShopPopupManager ShopMenu() { Run("call TopPanelManager.ClickButtonShop"); return Shown<ShopPopupManager>(); }
 
@@ -183,18 +183,22 @@ public class RoomJobTests : GameTest
         EnterRoom(Save(p => p.currentCoins = 100)); // Toma1 in cap 100
         ShopMenu().ClickButtonPopupClothes();
         ShopClothesManager shop = Shown<ShopClothesManager>();
+        Assert.Equal(new[] { "Hat_Cap", "Mouth_Smile", "Clothes_Romper" }, Worn());
         shop.ClickButtonHats();
         shop.ClickButtonRight();
         Assert.Equal(new[] { "Straw hat", "300" }, new[] { Text(shop, "_labelName"), Text(shop, "_labelPrice") });
+        Assert.Equal(new[] { "Hat_Straw", "Mouth_Smile", "Clothes_Romper" }, Worn());
         shop.ClickButtonPay();
         Cancel(Message("Room_MessageNoCoins"));
         shop.ClickButtonBack();
         Assert.Equal(new[] { 100, 100 }, new[] { Hero.currentHat.ID, Game.CurrentCoins });
+        Assert.Equal(new[] { "Hat_Cap", "Mouth_Smile", "Clothes_Romper" }, Worn());
         shop.ClickButtonMouth();
         shop.ClickButtonLeft(); // wraps to the last: tongue, 5 crystals
         shop.ClickButtonPay();
         Assert.Equal(new[] { 142, 10, 5 }, new[] { Hero.currentMouth.ID, Game.CurrentCrystals, Game.CurrentCrystalsSpentOnClothes });
         Assert.True(Game.inventory.HasClothes(142));
+        Assert.Equal(new[] { "Hat_Cap", "Mouth_Tongue", "Clothes_Romper" }, Worn());
     }
 
     [Fact]

@@ -1,6 +1,7 @@
-// Stand-in for Unity's built-in components and assets. Renderers, audio, particles, animators,
-// cameras and colliders keep their state and draw or play nothing; textures are blank. Physics
-// gives only trigger contacts between sphere colliders.
+// Stand-in for Unity's built-in components and assets. Renderers, audio, particles, cameras and
+// colliders keep their state and draw or play nothing; textures are blank. Animators play a
+// placeholder of their controller: states by name, each a short fixed time, and their events.
+// Physics gives only trigger contacts between sphere colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,19 +69,47 @@ namespace UnityEngine
     {
         internal string name;
         public bool IsName(string stateName) { return name == stateName; }
+        public override string ToString() { return name; }
     }
 
-    /// <summary>Keeps its parameters and state name; CrossFade switches the state.</summary>
+    /// <summary>
+    /// Keeps its parameters, and plays a placeholder of the controller (the art is not here): a
+    /// trigger or CrossFade enters the state of that name, which lasts stateTime and then returns
+    /// to the first state. Entering a state sends OnAnimationEvent for each event that "events"
+    /// pairs with it ("State=Event, …").
+    /// </summary>
     public class Animator : Behaviour
     {
-        public string state = "";
+        const float stateTime = 0.5f;
+        static readonly List<Animator> _live = new List<Animator>();
+        public string state = "", events = "";
+        string _first;
+        float _leaveAt;
         readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        readonly HashSet<string> _triggers = new HashSet<string>();
+        public Animator() { _live.Add(this); }
         public void SetFloat(string name, float value) { _floats[name] = value; }
-        public void SetTrigger(string name) { _triggers.Add(name); }
-        public void ResetTrigger(string name) { _triggers.Remove(name); }
-        public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
+        public void SetTrigger(string name) { Enter(name); }
+        /// <summary>The placeholder takes a trigger at once, so none is left waiting.</summary>
+        public void ResetTrigger(string name) { }
+        public void CrossFade(string stateName, float transitionDuration) { Enter(stateName); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
+
+        void Enter(string stateName)
+        {
+            if (_first == null) _first = state;
+            state = stateName;
+            _leaveAt = Time.time + stateTime;
+            foreach (string[] pair in events.Split(',').Select(e => e.Split('=')))
+                if (pair.Length == 2 && pair[0].Trim() == stateName) SendMessage("OnAnimationEvent", pair[1].Trim());
+        }
+
+        /// <summary>Each frame: a state whose time is up returns to the first state.</summary>
+        internal static void Step()
+        {
+            _live.RemoveAll(a => a.destroyed);
+            foreach (Animator a in _live.ToArray())
+                if (a._first != null && a.state != a._first && Time.time >= a._leaveAt && !a.gameObject.isAsset && a.isActiveAndEnabled) a.Enter(a._first);
+        }
     }
 
     public class Renderer : Component

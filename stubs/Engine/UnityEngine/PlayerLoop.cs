@@ -160,6 +160,7 @@ namespace UnityEngine
             }
             RunStarts();
             Broadcast("Update");
+            Animator.Step();
             Coroutines.Resume(Coroutines.Phase.Update);
             Broadcast("LateUpdate");
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);
