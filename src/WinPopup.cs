@@ -227,6 +227,9 @@ public class WinPopup : ManagerBase {
         if (!b) {
             SetButtonState(_buttonPost, _colliderButtonPost, true);
         }
+        else {
+            GameManager.Instance.ChangeCoinsCount(25, false);
+        }
         SetButtonState(_buttonNext, _colliderButtonNext, true);
     }
 

@@ -67,7 +67,7 @@ public class EngineTests : GameTest
     {
         EnterRoom();
         Match3_Manager manager = Find<Match3_Manager>();
-        manager.LoadMap("Match3/Maps/Map1");
+        Match3Mode().LoadMap("Match3/Maps/Map1");
         PlayerLoop.RunFor(0.4f);
         Assert.NotEqual(Match3_GameState.Play, manager.GameState);
         Assert.True(PlayerLoop.RunUntil(() => manager.GameState == Match3_GameState.Play, 10));

@@ -259,11 +259,13 @@ public class FlowJobTests : GameTest
         Round.Win();
         WinPopup win = Shown<WinPopup>();
         BoxCollider next = Field<UIButton>(win, "_buttonNext").GetComponent<BoxCollider>();
+        int coins = GameManager.Instance.CurrentCoins;
         win.ClickButtonPost();
         Assert.False(next.enabled);
         Message().ClickButtonOk();
         PlayerLoop.RunFor(0.5f);
         Assert.True(next.enabled);
+        Assert.Equal(coins + 25, GameManager.Instance.CurrentCoins);
         Assert.False(Field<UIButton>(win, "_buttonPost").GetComponent<BoxCollider>().enabled);
     }
 
@@ -344,7 +346,7 @@ public class FlowJobTests : GameTest
     {
         EnterRoomWith((B.Bonus3, 1));
         GameManager.PlayerBonus1 = B.Bonus3;
-        Round.LoadMap("Match3/Maps/Map4");
+        Match3Mode().LoadMap("Match3/Maps/Map4");
         Assert.True(Playing());
         Settle();
         int score = Round.Score;

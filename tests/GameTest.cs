@@ -90,6 +90,13 @@ public abstract class GameTest : IDisposable
     /// <summary>Default progress (500 coins, 15 crystals, level 1, Toma1) with these changes.</summary>
     protected static ProgressData Save(Action<ProgressData> edit) { DataLoader.LoadDefaultProgress(out ProgressData p); edit(p); return p; }
 
+    /// <summary>Switches the round's root on, as RoomManager.SetMatch3Mode does before it loads a map.</summary>
+    protected static Match3.Match3_Manager Match3Mode()
+    {
+        MiniGameHelper.SetGameObjectVisible(Room.RoomManager.Instance.rootMatch3.gameObject, true);
+        return Match3.Match3_Manager.Instance;
+    }
+
     protected static T Find<T>() { return PlayerLoop.FindAll<T>().First(); }
 
     protected static string Run(string line) { return Player.Execute(line); }

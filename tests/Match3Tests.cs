@@ -21,7 +21,7 @@ public class Match3Tests : GameTest
     static void Load(string map)
     {
         EnterRoom();
-        Manager.LoadMap("TestMaps/" + map);
+        Match3Mode().LoadMap("TestMaps/" + map);
         Assert.True(PlayerLoop.RunUntil(() => Manager.GameState == Match3_GameState.Play, 10));
     }
 
@@ -132,7 +132,7 @@ public class Match3Tests : GameTest
     public void StalemateIsShuffledUntilACountedMoveExists()
     {
         EnterRoom();
-        Manager.LoadMap("TestMaps/Stalemate");
+        Match3Mode().LoadMap("TestMaps/Stalemate");
         Assert.All(Field.listCells, c => Assert.Equal(0, Moves(c)));
         Dictionary<Match3_Item, Match3_Cell> before = Field.listCells.ToDictionary(c => c.Item, c => c);
         Assert.True(PlayerLoop.RunUntil(() => Manager.GameState == Match3_GameState.Play, 10));
@@ -239,6 +239,32 @@ public class Match3Tests : GameTest
         Assert.Same(chained, Item(0, 0));
         Assert.False(chained.isHideCoroutineWorking);
         Assert.Equal(Match3_Cell_Block.Null, Cell(0, 0).block);
+    }
+
+    [Fact]
+    public void ANewMapClearsTheLastOnesArrowsAndTheSceneHoldsOnlyTheBoardsCells()
+    {
+        EnterRoom();
+        Match3Mode().LoadMap("Match3/Maps/Map2");
+        PlayerLoop.Frame();
+        Assert.Equal(2, PlayerLoop.FindAll<Match3_ButtonArrow>().Count());
+        Manager.LoadMap("Match3/Maps/Map1");
+        PlayerLoop.Frame();
+        Assert.Empty(PlayerLoop.FindAll<Match3_ButtonArrow>());
+        Assert.Equal(Field.listCells, PlayerLoop.FindAll<Match3_Cell>()); // no prefab template among them
+    }
+
+    [Fact]
+    public void AFourRunThroughAChainBreaksTheChainAndKeepsTheItem()
+    {
+        Load("ChainRun");
+        Match3_Item chained = Item(0, 0);
+        Assert.True(Item(2, 1).TrySwap(Match3_Direction.Bottom));
+        Assert.Equal(2, Hiding().Count);
+        Assert.Same(chained, Item(0, 0));
+        Assert.False(chained.isHideCoroutineWorking);
+        Assert.Equal(Match3_Cell_Block.Null, Cell(0, 0).block);
+        Assert.True(Find<Match3_TaskCellBlockStep>().IsDone());
     }
 
     [Fact]

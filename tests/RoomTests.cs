@@ -67,5 +67,6 @@ public class RoomTests : GameTest
         Assert.Equal(Match3_GameState.Dead, Match3_Manager.Instance.GameState);
         Assert.False(RoomManager.Instance.rootMatch3.gameObject.activeSelf);
         Assert.Equal(smile, GameManager.Instance.CurrentSmile);
+        Assert.DoesNotContain("Match3_", Run("show")); // no step count or task over the room
     }
 }

@@ -83,7 +83,7 @@ public class ServiceTests : GameTest
     {
         EnterRoom();
         UnityEngine.Random.InitState(3);
-        Match3.Match3_Manager.Instance.LoadMap("Match3/Maps/Map1");
+        Match3Mode().LoadMap("Match3/Maps/Map1");
         GiftManager gift = Find<GiftManager>();
         Assert.True(PlayerLoop.RunUntil(() => gift.isVisible, 15));
         Assert.Equal("1", Field<UILabel>(gift.listCells[0], "_labelNum").text);

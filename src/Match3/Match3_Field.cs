@@ -1292,6 +1292,9 @@ namespace Match3
             else
                 listCells = new List<Match3_Cell>();
 
+            foreach (Transform arrow in rootArrows)  // destroy arrows
+                Destroy(arrow.gameObject);
+
             if (listTasks != null)
             {
                 for (int i = listTasks.Count - 1; i >= 0; i--)  // destroy tasks

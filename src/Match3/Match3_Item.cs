@@ -236,6 +236,13 @@ namespace Match3
             if (isHideCoroutineWorking || currentCell == null)
                 return;
 
+            // A cell block takes the hit in place of the item, as in Match3_Field.ExplodeItem.
+            if (currentCell.block != Match3_Cell_Block.Null)
+            {
+                currentCell.PunchBlock(false);
+                return;
+            }
+
             StopHelp();
             // A moving item hides where it is.
             StopMoveCoroutine();
