@@ -86,6 +86,7 @@ public class FlowJobTests : GameTest
         Boot();
         Run("call MainMenuManager.ClickButtonPlay");
         Assert.True(Scene("Tutorial_1"));
+        Assert.Empty(PlayerLoop.errors); // a Unity message's exception is logged, not thrown
         Tutorial_1_Manager tutorial = Find<Tutorial_1_Manager>();
         int Step() { return Field<int>(tutorial, "_step"); }
         Run("call Tutorial_1_Manager.ClickButtonStartTutorial");

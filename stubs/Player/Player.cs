@@ -17,8 +17,8 @@ public static class Player
 {
     /// <summary>
     /// Scene name to its root objects: component type names or prefab paths. "field>Type" puts the
-    /// object under the one an earlier root holds in that field, which wakes with the scene and is
-    /// then switched off, as the game shows it (the round's root).
+    /// object under the one an earlier root holds in that field, which starts switched off until the
+    /// game shows it (the round's root); under "field>>Type" it wakes with the scene first.
     /// </summary>
     public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
     {
@@ -26,8 +26,8 @@ public static class Player
         { "MainMenu", new[] { "MainMenuManager", "MainMenu_TopPositioning", "SettingsManager", "Purchaser", "Room/Prefabs/MusicManager" } },
         { "Tutorial_1", new[] { "Tutorial_1_Manager", "RoomManager", "rootMatch3>Match3_Manager", "rootMatch3>Match3_Field", "rootMatch3>Match3_BonusesManager",
             "rootMatch3>Match3_EffectsManager", "Room/Prefabs/MusicManager" } },
-        { "Match3_Room", new[] { "GameManager", "RoomManager", "RoomObject", "Room/Prefabs/GiftManager", "rootMatch3>Match3_Manager", "rootMatch3>Match3_Field",
-            "rootMatch3>Match3_BonusesManager", "rootMatch3>Match3_EffectsManager", "NeedsHUDManager", "LevelHUDManager", "TopPanelManager", "Room_TopLinePositioning", "PostingManager", "Room/Prefabs/MusicManager" } },
+        { "Match3_Room", new[] { "GameManager", "RoomManager", "RoomObject", "Room/Prefabs/GiftManager", "rootMatch3>>Match3_Manager", "rootMatch3>>Match3_Field",
+            "rootMatch3>>Match3_BonusesManager", "rootMatch3>>Match3_EffectsManager", "NeedsHUDManager", "LevelHUDManager", "TopPanelManager", "Room_TopLinePositioning", "PostingManager", "Room/Prefabs/MusicManager" } },
     };
 
     static readonly Assembly _game = typeof(Initialization).Assembly;
@@ -44,7 +44,7 @@ public static class Player
     public static List<GameObject> Build(string scene)
     {
         if (!Scenes.TryGetValue(scene, out string[] roots)) { Debug.LogError("No scene " + scene); return new List<GameObject>(); }
-        List<GameObject> built = SceneBuilder.Create(roots.Select(r => r.Contains("/") ? (object)r : FindType(r.Substring(r.IndexOf('>') + 1))).Where(r => r != null));
+        List<GameObject> built = SceneBuilder.Create(roots.Select(r => r.Contains("/") ? (object)r : FindType(r.Substring(r.LastIndexOf('>') + 1))).Where(r => r != null));
         List<GameObject> switchedOff = new List<GameObject>();
         for (int i = 0; i < roots.Length; i++)
         {
@@ -54,7 +54,7 @@ public static class Player
             Transform parent = built.SelectMany(g => g.GetComponents<Component>())
                 .Select(c => c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(c) as Component)
                 .First(c => c != null).transform;
-            switchedOff.Add(parent.gameObject);
+            if (roots[i].Contains(">>")) switchedOff.Add(parent.gameObject); else parent.gameObject.SetActive(false);
             built[i].transform.SetParent(parent, false);
             built[i].SetActive(true);
         }
