@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -35,6 +36,15 @@ public class DataTests : GameTest
                 Assert.Equal(map, data.MapName);
             }
         }
+    }
+
+    [Fact]
+    public void AMapsFractionalTimeLoadsUnderACommaCulture()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+        try { Assert.Equal(45.5f, Match3_Manager.LoadMapData("TestMaps/Timed").Time); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

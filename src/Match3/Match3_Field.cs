@@ -106,6 +106,7 @@ namespace Match3
             ClearMap();
             
             _timeWithoutActivity = 0;
+            _stalemateCount = 0;
 
             _columnCount = MapData.MapWidth;
             _rowCount = MapData.MapHeight;
@@ -465,20 +466,20 @@ namespace Match3
 
         private void CheckShuffling()
         {
-            // When no move is left, the board is shuffled. The stalemate count only ever grows
-            // here.
+            // When no move is left, the board is shuffled; the fifth stalemate in a row loses the
+            // round instead.
             if (CheckMovingCount() == 0)
             {
                 Debug.Log("Stalemate!");
                 _stalemateCount++;
-                Shuffling();
+                if (_stalemateCount >= 5)
+                    Match3_Manager.Instance.Lose();
+                else
+                    Shuffling();
             }
             else
             {
-                // The count is reset before it is tested, so this branch never calls Lose.
                 _stalemateCount = 0;
-                if (_stalemateCount >= 5)
-                    Match3_Manager.Instance.Lose();
             }
         }
 

@@ -712,7 +712,7 @@ namespace Match3
       }
       if (mapNode.Attributes["time"] != null)
       {
-        mapData.Time = Convert.ToSingle(mapNode.Attributes["time"].InnerText);
+        mapData.Time = Convert.ToSingle(mapNode.Attributes["time"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
       }
       if (mapNode.Attributes["experience"] != null)
       {
