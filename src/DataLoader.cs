@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.Text;
 using System.IO;
@@ -307,7 +308,7 @@ public static class DataLoader {
 			}
 			XmlNode colorNode = node.SelectSingleNode("color");
 			if(colorNode != null) {
-				color = new Color(Convert.ToSingle(colorNode.SelectSingleNode("r").InnerText), Convert.ToSingle(colorNode.SelectSingleNode("g").InnerText), Convert.ToSingle(colorNode.SelectSingleNode("b").InnerText));
+				color = new Color(Convert.ToSingle(colorNode.SelectSingleNode("r").InnerText, CultureInfo.InvariantCulture), Convert.ToSingle(colorNode.SelectSingleNode("g").InnerText, CultureInfo.InvariantCulture), Convert.ToSingle(colorNode.SelectSingleNode("b").InnerText, CultureInfo.InvariantCulture));
 				isRecolorableItem = true;
 			}
 			XmlNode titleNode = node.SelectSingleNode("title");

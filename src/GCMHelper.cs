@@ -15,8 +15,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.PushNotification");
-				pluginClass.CallStatic("CreateId", value);
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.PushNotification"))
+					pluginClass.CallStatic("CreateId", value);
 			}
 		}
 		
@@ -33,8 +33,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification");
-				pluginClass.CallStatic("AddOneLocal", idValue, timeValue, iconValue, titleValue, messageValue, vibrateValue, soundValue);
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification"))
+					pluginClass.CallStatic("AddOneLocal", idValue, timeValue, iconValue, titleValue, messageValue, vibrateValue, soundValue);
 			}
 		}
 	}
@@ -48,8 +48,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification");
-				pluginClass.CallStatic("RemoveOneAllLocal");
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification"))
+					pluginClass.CallStatic("RemoveOneAllLocal");
 			}
 		}
 		
@@ -60,8 +60,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification");
-				pluginClass.CallStatic("RemoveOneLocal", idValue);
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification"))
+					pluginClass.CallStatic("RemoveOneLocal", idValue);
 			}
 		}
 	}	
@@ -75,8 +75,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification");
-				pluginClass.CallStatic("AddRepeatLocal", idValue, timeValue, iconValue, titleValue, messageValue, vibrateValue, soundValue);
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification"))
+					pluginClass.CallStatic("AddRepeatLocal", idValue, timeValue, iconValue, titleValue, messageValue, vibrateValue, soundValue);
 			}
 		}
 		
@@ -87,8 +87,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification");
-				pluginClass.CallStatic("RemoveRepeatAllLocal");
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification"))
+					pluginClass.CallStatic("RemoveRepeatAllLocal");
 			}
 		}
 	}
@@ -101,8 +101,8 @@ public class GCMHelper {
 		{
 			using (AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject currentActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-				AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification");
-				pluginClass.CallStatic("RemoveRepeatLocal", idValue);
+				using (AndroidJavaClass pluginClass = new AndroidJavaClass("com.garpix.gcmplugin.LocalNotification"))
+					pluginClass.CallStatic("RemoveRepeatLocal", idValue);
 			}
 		}
 	}

@@ -450,7 +450,7 @@ public class GameManager : MonoBehaviour
         // stays when the stage has no default for that slot.
         if (data.currentHeroHatID < 0) data.currentHeroHatID = (lSection == Room_ShopSection.ClothesToma1) ? 100 : (lSection == Room_ShopSection.ClothesToma4) ? 400 : -1;
         if (data.currentHeroGlassesID < 0) data.currentHeroGlassesID = (lSection == Room_ShopSection.ClothesToma2) ? 220 : (lSection == Room_ShopSection.ClothesToma4) ? 420 : -1;
-        if (data.currentHeroMouthID < 0) data.currentHeroMouthID = (lSection == Room_ShopSection.ClothesToma1) ? 140 : (lSection == Room_ShopSection.ClothesToma2) ? 240 : -1;
+        if (data.currentHeroMouthID < 0) data.currentHeroMouthID = (lSection == Room_ShopSection.ClothesToma1) ? 140 : (lSection == Room_ShopSection.ClothesToma2) ? 240 : (lSection == Room_ShopSection.ClothesToma4) ? 440 : -1;
         if (data.currentHeroClothesID < 0) data.currentHeroClothesID = (lSection == Room_ShopSection.ClothesToma1) ? 160 : (lSection == Room_ShopSection.ClothesToma2) ? 260 : (lSection == Room_ShopSection.ClothesToma4) ? 460 : -1;
         lHero.SetCurrent(data.currentHeroHatID, lSection, Room_ClothesType.Hats);
         lHero.SetCurrent(data.currentHeroGlassesID, lSection, Room_ClothesType.Glasses);

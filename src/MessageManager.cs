@@ -65,6 +65,7 @@ public class MessageManager : ManagerBase
 			StopAllCoroutines();
 
 			_layer = layer;
+			if (args == null) args = new object[0];
 
 			MiniGameHelper.SetUILabelText(_labelText, (args.Length > 0) ? (string)args[0] : string.Empty);
 

@@ -311,7 +311,8 @@ public class NeedsHUDManager : MonoBehaviour
         {
 	       if(VKController.IsAuntificated || SA_Singleton<SPFacebook>.Instance.IsLoggedIn)
 	       {
-	            // The share button stays disabled until a sharing callback turns it back on.
+	            // The share button stays disabled until a sharing callback, or a share that cannot
+	            // start, turns it back on.
 	            MiniGameHelper.SetUIButtonState(_buttonSocial, _colliderButtonSmile, UIButtonColor.State.Disabled);
 	            StartCoroutine(TakeScreenShot());
 	       }
@@ -362,10 +363,15 @@ public class NeedsHUDManager : MonoBehaviour
                 FBController.OnSharingComplete += OnSharingFBComplete;
                 FBController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, LocalizationManager.Instance.GetText("Room_MessageScreenshot") + " https://studio.example/r.php?app=tomamatch3");
            }
+           else
+           {
+                MiniGameHelper.SetUIButtonState(_buttonSocial, _colliderButtonSmile, UIButtonColor.State.Normal);
+           }
         }
         else
         {
             Debug.LogWarning("Screenshot is not ready!");
+            MiniGameHelper.SetUIButtonState(_buttonSocial, _colliderButtonSmile, UIButtonColor.State.Normal);
         }
     }
     

@@ -122,9 +122,9 @@ public class NetManager : MonoBehaviour
 		}
 		else
 		{
-			www.Dispose();
 			Debug.LogWarning("Error connection");
 		}
+		www.Dispose();
 	}
 	
 	IEnumerator StartLoadCoroutine()
@@ -151,16 +151,16 @@ public class NetManager : MonoBehaviour
 		isCoroutineLoadWorking = false;
 		if( OnLoadingStateChanged != null ) OnLoadingStateChanged(isCoroutineLoadWorking);
 
-		if( www.isDone )
+		if( www.isDone && string.IsNullOrEmpty(www.error) )
 		{
 			currentProgress = www.text;
 			if( OnProgressLoaded != null ) OnProgressLoaded(www.text);
 		}
 		else
 		{
-			www.Dispose();
 			Debug.LogWarning("Error connection");
 		}
+		www.Dispose();
 	}
 
 	IEnumerator GetBonusesCoroutine()																		// Проверка бонусов
@@ -227,10 +227,10 @@ public class NetManager : MonoBehaviour
 		}
 		else
 		{
-			www.Dispose();
 			Debug.LogWarning("Loading bonuses error: Problems with connection.");
 			if( OnBonusesLoadedFail != null ) OnBonusesLoadedFail();
 		}
+		www.Dispose();
 	}
 
 	private Dictionary<string, string> ParseServerResponse(string s)

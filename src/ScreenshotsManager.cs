@@ -45,10 +45,11 @@ public static class ScreenshotsManager
             File.Delete(path);
         }
 
-        Application.CaptureScreenshot(filename);
+        // On a device a bare file name is written to the persistent data folder; elsewhere it
+        // would land in the working folder, so the full path is given there.
+        Application.CaptureScreenshot(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer ? filename : path);
 
-        // The capture is written asynchronously, so the file is polled each frame. If it never
-        // appears, this loop never ends.
+        // The capture is written asynchronously, so the file is polled each frame.
         while(!File.Exists(path))
         {
             yield return new WaitForEndOfFrame();

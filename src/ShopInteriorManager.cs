@@ -134,8 +134,10 @@ public class ShopInteriorManager : ManagerBase
 	        Init();
 	        RoomManager.Instance.panelMain.alpha = 0f;
 	        // The hero is pushed 10000 units along X to move it out of view; OnHidePopupFinished
-	        // subtracts the same offset, so every show must be matched by one completed hide.
-	        HeroBase.Instance.transform.localPosition += new Vector3(10000f, 0f, 0f);
+	        // subtracts the same offset. While the collider is on, the popup is shown or still
+	        // hiding and the hero is already out of view.
+	        if (!_collider.enabled)
+	            HeroBase.Instance.transform.localPosition += new Vector3(10000f, 0f, 0f);
 	        MiniGameHelper.SetGameObjectVisible(_rootStep1, true);
 	        MiniGameHelper.SetGameObjectVisible(_rootStep2, false);
 
@@ -325,7 +327,6 @@ public class ShopInteriorManager : ManagerBase
 
 	private void ClickButtonInteriorType(Room_InteriorType Section, ref List<ShopItem> listItems, ShopItem currentItem)
 	{
-		MusicManager.PlayOneShot(Room_AudioClipType.ClickButton);
 		this._section = Section;
 		this._currentList = listItems;
 		// The item currently applied in the room becomes the default; Back and Pay compare against

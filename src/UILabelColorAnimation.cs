@@ -63,6 +63,8 @@ public class UILabelColorAnimation : MonoBehaviour
     if (_label == null)
     {
       _label = GetComponent<UILabel>();
+      // Until a pulse starts, Stop with reset keeps the label's own color.
+      _defaultColor = _label.color;
     }
   }
 }

@@ -10,7 +10,7 @@ public class UIParticleEnabled : MonoBehaviour
     public UIPanel panelRoot;
 
     private ParticleSystem _particles;
-    private float _caschedPanelAlpha;
+    private float _caschedPanelAlpha = -1;
 
     void Start()
     {
@@ -19,8 +19,8 @@ public class UIParticleEnabled : MonoBehaviour
 
     void Update()
     {
-        // Work is done only when alpha changes. The cached value starts at 0, so a panel that
-        // starts at 0 leaves the renderer in its initial state.
+        // Work is done only when alpha changes. The cached value starts below any alpha, so the
+        // first frame sets the renderer whatever the panel starts at.
         if(panelRoot.alpha != _caschedPanelAlpha)
         {
             _caschedPanelAlpha = panelRoot.alpha;

@@ -78,7 +78,9 @@ public class VKController : MonoBehaviour
 		}
 		
 		
-		_vkapi.LoggedIn+= () => { OnAuth (); };
+		// Taken off first, so a login after a logout answers once.
+		_vkapi.LoggedIn-= OnAuth;
+		_vkapi.LoggedIn+= OnAuth;
 		_vkapi.Login ();
 	}
 

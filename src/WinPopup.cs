@@ -77,6 +77,7 @@ public class WinPopup : ManagerBase {
         try {
             // Stops an experience animation still running from an earlier show.
             StopAllCoroutines();
+            StopExperienceFlash();
             _layer = layer;
             Init();
             StartCoroutine(ScreenshotsManager.MakeScreenshot());
@@ -142,6 +143,7 @@ public class WinPopup : ManagerBase {
 
     public override void HidePopup() {
         StopAllCoroutines();
+        StopExperienceFlash();
         _particleSparks.Stop();
         _particleSlapstickLeft.Stop();
         _particleSlapstickRight.Stop();
@@ -231,6 +233,19 @@ public class WinPopup : ManagerBase {
             GameManager.Instance.ChangeCoinsCount(25, false);
         }
         SetButtonState(_buttonNext, _colliderButtonNext, true);
+    }
+
+    /// <summary>
+    /// Ends the bar's green flash of an experience animation that was stopped before its end, and
+    /// gives the bar back the colour the flash started from.
+    /// </summary>
+    private void StopExperienceFlash() {
+        TweenColor tw = _progressExperience.foregroundWidget.GetComponent<TweenColor>();
+        if (tw != null) {
+            tw.enabled = false;
+            _progressExperience.foregroundWidget.color = tw.from;
+            Destroy(tw);
+        }
     }
 
     private IEnumerator ShowExperienceCoroutine() {

@@ -18,4 +18,12 @@ public class BootTests : GameTest
         PlayerLoop.RunFor(0.5f);
         Assert.True(play.isEnabled);
     }
+
+    [Fact]
+    public void AFailedProgressRequestIsNotTakenAsTheServersProgress()
+    {
+        server.Stop();
+        Boot();
+        Assert.Null(NetManager.Instance.currentProgress);
+    }
 }

@@ -33,9 +33,14 @@ public class RoomTests : GameTest
         Match3_Manager.Instance.Win();
         Assert.True(GameManager.Instance.CurrentExperience > experience);
         WinPopup win = Find<WinPopup>();
+        UIWidget bar = Field<UIProgressBar>(win, "_progressExperience").foregroundWidget;
+        Color color = bar.color;
         Assert.True(PlayerLoop.RunUntil(() => win.isVisible, 5));
+        PlayerLoop.RunFor(1f); // Next while the bar still fills and flashes
         win.ClickButtonNext();
         PlayerLoop.RunFor(1f);
+        Assert.Equal(color, bar.color);
+        Assert.DoesNotContain(bar.GetComponents<TweenColor>(), t => t.enabled);
         GameManager.Instance.LoadMatch3(Match3_Item_Sprite_Set.Education);
         Assert.Equal(level.path + level.listLevelUpGames[1], GameManager.Instance.CurrentMapPath);
     }
@@ -53,6 +58,14 @@ public class RoomTests : GameTest
         Assert.Contains("Match3_Field/rootTasks/", Run("show"));
         Match3_Manager.Instance.Win();
         Assert.Equal(Mathf.Clamp01(food + 0.5f), GameManager.Instance.CurrentFood, 3);
+    }
+
+    [Fact]
+    public void AMessageShownWithOnlyALayerShowsEmpty()
+    {
+        EnterRoom();
+        RoomManager.Instance.ShowPopup(PopupType.Message, 0);
+        Assert.Equal("", Field<UILabel>(Message(), "_labelText").text);
     }
 
     [Fact]
