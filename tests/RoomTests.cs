@@ -61,10 +61,18 @@ public class RoomTests : GameTest
     }
 
     [Fact]
-    public void AMessageShownWithOnlyALayerShowsEmpty()
+    public void APopupQueuedUnderAnOpenLayerShowsOnceItClosesAndAMessageNeedsOnlyALayer()
     {
         EnterRoom();
-        RoomManager.Instance.ShowPopup(PopupType.Message, 0);
+        RoomManager.Instance.ShowPopup(PopupType.Message, 1, new object[] { "", new MessageManager.MessageButtonSettings(true, "OK") });
+        MessageManager message = Message();
+        RoomManager.Instance.ShowPopup(PopupType.StartGame, 0, new object[] { Match3_Item_Sprite_Set.Food });
+        PlayerLoop.RunFor(1f);
+        Assert.False(Find<StartGamePopup>().isVisible);
+        message.ClickButtonOk();
+        Shown<StartGamePopup>();
+
+        RoomManager.Instance.ShowPopup(PopupType.Message, 1);
         Assert.Equal("", Field<UILabel>(Message(), "_labelText").text);
     }
 

@@ -130,8 +130,8 @@ namespace Room
 			}
 
 			// The sun runs down from 30 seconds after an experience gain; while growing up is
-			// possible it stays at full speed, 90.
-			if (_timeSun > 0 || _canGrowUp)
+			// possible it stays at full speed, 90, and it slows to 5 once that ends.
+			if (_timeSun > 0 || _canGrowUp || _widgetRotationSun.speed > 5)
 			{
 				_timeSun -= Time.deltaTime;
 				if (_timeSun < 0) _timeSun = 0;

@@ -250,20 +250,20 @@ namespace Room
 		#endregion
 
 		/// <summary>
-		/// Stores the texts before checking whether a share may start, then returns false when no
-		/// instance exists or a share is already running. Callers then call their own Finished
-		/// handler with false to remove the handlers they just added to OnStarted and OnFinished.
+		/// Returns false when no instance exists or a share is already running, whose texts stay;
+		/// else stores the texts and starts. Callers then call their own Finished handler with
+		/// false to remove the handlers they just added to OnStarted and OnFinished.
 		/// </summary>
 		public static bool Share(bool createNewScreenshot, bool BeforeShowing, string textMessagePost, string textMessagePostButtonOK, string textMessagePostButtonCancel, string textSocial)
 		{
-			_textMessagePost = textMessagePost;
-			_textMessagePostButtonOK = textMessagePostButtonOK;
-			_textMessagePostButtonCancel = textMessagePostButtonCancel;
-			_textSocial = textSocial;
-			_beforeShowing = BeforeShowing;
-
 			if (_instance != null && !isActive)
 			{
+				_textMessagePost = textMessagePost;
+				_textMessagePostButtonOK = textMessagePostButtonOK;
+				_textMessagePostButtonCancel = textMessagePostButtonCancel;
+				_textSocial = textSocial;
+				_beforeShowing = BeforeShowing;
+
 				_instance.StartCoroutine(_instance.SharingCoroutine(createNewScreenshot));
 
 				return true;

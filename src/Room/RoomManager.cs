@@ -80,6 +80,9 @@ namespace Room
 				return;
 			}
 
+			NetManager.OnBonusesLoadedFail -= OnBonusesLoadedFail;
+			NetManager.OnBonusesLoadedSuccess -= OnBonusesLoadedSuccess;
+
 			if (_instance == this)
 			{
 				_instance = null;
@@ -94,7 +97,7 @@ namespace Room
 			}
 
 			// Both handlers unsubscribe both events, so a single server reply, success or failure,
-			// ends the subscription.
+			// ends the subscription; OnDestroy ends it when no reply came.
 			NetManager.OnBonusesLoadedFail += OnBonusesLoadedFail;
 			NetManager.OnBonusesLoadedSuccess += OnBonusesLoadedSuccess;
 			NetManager.Instance.GetBonuses();
@@ -240,11 +243,16 @@ namespace Room
 			if (tasks.Count == 0)
 			{
 				_dicTasks.Remove(task.layer);
+				// The layer below now on top shows its next task if none of its own is open.
+				if (TasksCount > 0 && !_dicCurrentTasks.ContainsKey(GetMaxLayer()))
+				{
+					ShowTask(_dicTasks[GetMaxLayer()][0]);
+				}
 			}
 			else
 			{
 				// Only the highest layer advances its queue. When a lower layer closes, its next
-				// task stays queued until a later call shows it.
+				// task waits until the layers above it have closed.
 				if (task.layer >= GetMaxLayer())
 				{
 					ShowTask(tasks[0]);

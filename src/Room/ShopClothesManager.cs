@@ -340,10 +340,6 @@ namespace Room
 
 		private void ClickButtonClothesType(Room_ClothesType Section, ref List<ShopItem> listItems, ShopItem currentItem)
 		{
-			// The click sound also plays in each ClickButton* caller, so one category click plays
-			// it twice.
-			MusicManager.PlayOneShot(Room_AudioClipType.ClickButton, 1f);
-
 			_section = Section;
 			_currentList = listItems;
 			// The item worn on entry becomes the baseline that Back restores and that Pay compares

@@ -42,9 +42,11 @@ namespace Room
 		        // from its current scale to one.
 		        this._panel.alpha = 1f;
 
+		        // Removed at once: TweenScale.Begin below would take up a tween only marked for
+		        // destruction, and it would vanish at the end of the frame with its callback.
 		        if (this._tweenScalePopup)
 		        {
-		            Destroy(this._tweenScalePopup);
+		            DestroyImmediate(this._tweenScalePopup);
 		        }
 
 		        _collider.enabled = true;
