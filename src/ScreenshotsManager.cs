@@ -49,7 +49,8 @@ public static class ScreenshotsManager
         // would land in the working folder, so the full path is given there.
         Application.CaptureScreenshot(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer ? filename : path);
 
-        // The capture is written asynchronously, so the file is polled each frame.
+        // The capture is written asynchronously, so the file is polled each frame. If it never
+        // appears, this loop never ends.
         while(!File.Exists(path))
         {
             yield return new WaitForEndOfFrame();
