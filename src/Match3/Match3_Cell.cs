@@ -215,7 +215,7 @@ namespace Match3
 
         public static bool isValidAndHaveItem(Match3_Cell cell)
         {
-            return isValid(cell) && cell.type != Match3_Cell_Type.Empty && (bool)(cell.Item);
+            return isValid(cell) && cell.type != Match3_Cell_Type.Empty && cell.Item;
         }
 
         public static bool isValidAndHaveItemAndCanMatch3(Match3_Cell cell)

@@ -46,7 +46,7 @@ namespace Match3
         
         private float _timeWithoutActivity = 0.0f;
         private bool _isHelpShowing = false;
-        private Match3_Item _isHelpingItem;
+        private Match3_Item _helpingItem;
 
         protected int _stalemateCount = 0;
         protected int _bonusExplodedTogetherCount = 0;
@@ -137,7 +137,7 @@ namespace Match3
                 switch (dictTask["type"])
                 {
                     case "Match3_TaskItemStep":
-                        GameObject objTaskItemStep = Instantiate(Resources.Load("Match3/Prefabs/TaskItemStep")) as GameObject;
+                        GameObject objTaskItemStep = Instantiate(Resources.Load(Match3_ConstContainer.PREFAB_TASK_ITEM)) as GameObject;
                         Match3_TaskItemStep taskItemStep = objTaskItemStep.GetComponent<Match3_TaskItemStep>();
                         taskItemStep.transform.parent = rootTasks;
                         // Task widgets stack downward 80 px apart in the order they are listed.
@@ -151,7 +151,7 @@ namespace Match3
                         listTasks.Add(taskItemStep);
                         break;
                     case "Match3_TaskScoreStep":
-                        GameObject objTaskScoreStep = Instantiate(Resources.Load("Match3/Prefabs/TaskScoreStep")) as GameObject;
+                        GameObject objTaskScoreStep = Instantiate(Resources.Load(Match3_ConstContainer.PREFAB_TASK_SCORE)) as GameObject;
                         Match3_TaskScoreStep taskScoreStep = objTaskScoreStep.GetComponent<Match3_TaskScoreStep>();
                         taskScoreStep.transform.parent = rootTasks;
                         taskScoreStep.transform.localPosition = new Vector3(0, -listTasks.Count * 80, 0);
@@ -160,7 +160,7 @@ namespace Match3
                         listTasks.Add(taskScoreStep);
                         break;
                     case "Match3_TaskCellBlockStep":
-                        GameObject objTaskCellBlockStep = Instantiate(Resources.Load("Match3/Prefabs/TaskCellBlockStep")) as GameObject;
+                        GameObject objTaskCellBlockStep = Instantiate(Resources.Load(Match3_ConstContainer.PREFAB_TASK_CELL_BLOCK)) as GameObject;
                         Match3_TaskCellBlockStep taskCellBlockStep = objTaskCellBlockStep.GetComponent<Match3_TaskCellBlockStep>();
                         taskCellBlockStep.transform.parent = rootTasks;
                         taskCellBlockStep.transform.localPosition = new Vector3(0, -listTasks.Count * 80, 0);
@@ -229,13 +229,13 @@ namespace Match3
             // Only plain movable items are shuffled; bonus items stay where they are. Cells are
             // swapped in random pairs, so with an odd count one cell keeps its item. Nothing here
             // stops the shuffle from making new matches or leaving no move.
-            List<Match3_Cell> listmovingCells = listCells.FindAll(x => Match3_Cell.isValidAndCanMoving(x) && x.Item.bonus == Match3_Item_Bonus.Null);
-            while (listmovingCells.Count > 1)
+            List<Match3_Cell> listMovingCells = listCells.FindAll(x => Match3_Cell.isValidAndCanMoving(x) && x.Item.bonus == Match3_Item_Bonus.Null);
+            while (listMovingCells.Count > 1)
             {
-                Match3_Cell cell1 = listmovingCells[UnityEngine.Random.Range(0, listmovingCells.Count)];
-                listmovingCells.Remove(cell1);
-                Match3_Cell cell2 = listmovingCells[UnityEngine.Random.Range(0, listmovingCells.Count)];
-                listmovingCells.Remove(cell2);
+                Match3_Cell cell1 = listMovingCells[UnityEngine.Random.Range(0, listMovingCells.Count)];
+                listMovingCells.Remove(cell1);
+                Match3_Cell cell2 = listMovingCells[UnityEngine.Random.Range(0, listMovingCells.Count)];
+                listMovingCells.Remove(cell2);
 
                 Match3_Item item1 = cell1.Item;
                 Match3_Item item2 = cell2.Item;
@@ -402,59 +402,59 @@ namespace Match3
                 List<Match3_Group> listGroups_Detonator = listGroups_HaveBonus.FindAll(x => x.bonus == Match3_Item_Bonus.TypeDetonator);
                 if (listGroups_Detonator != null)
                 {
-                    foreach (Match3_Group sos in listGroups_Detonator)
+                    foreach (Match3_Group group in listGroups_Detonator)
                     {
-                        CheckBonusItem(sos);    // group upgrade check
+                        CheckBonusItem(group);    // group upgrade check
                     }
                 }
 
                 List<Match3_Group> listGroups_HorVerLine = listGroups_HaveBonus.FindAll(x => x.bonus == Match3_Item_Bonus.HorizontalVerticalLines);
                 if (listGroups_HorVerLine != null)
                 {
-                    foreach (Match3_Group sos in listGroups_HorVerLine)
+                    foreach (Match3_Group group in listGroups_HorVerLine)
                     {
-                        CheckBonusItem(sos);    // group upgrade check
+                        CheckBonusItem(group);    // group upgrade check
                     }
                 }
 
                 List<Match3_Group> listGroups_VerLine = listGroups_HaveBonus.FindAll(x => x.bonus == Match3_Item_Bonus.VerticalLine);
                 if (listGroups_VerLine != null)
                 {
-                    foreach (Match3_Group sos in listGroups_VerLine)
+                    foreach (Match3_Group group in listGroups_VerLine)
                     {
-                        CheckBonusItem(sos);    // group upgrade check
+                        CheckBonusItem(group);    // group upgrade check
                     }
                 }
 
                 List<Match3_Group> listGroups_HorLine = listGroups_HaveBonus.FindAll(x => x.bonus == Match3_Item_Bonus.HorizontalLine);
                 if (listGroups_HorLine != null)
                 {
-                    foreach (Match3_Group sos in listGroups_HorLine)
+                    foreach (Match3_Group group in listGroups_HorLine)
                     {
-                        CheckBonusItem(sos);    // group upgrade check
+                        CheckBonusItem(group);    // group upgrade check
                     }
                 }
 
                 if (listGroups_NoBonus.Count > 0)   // if found all bonus groups upgrades
                 {
-                    foreach (Match3_Group sos in listGroups_NoBonus)
+                    foreach (Match3_Group group in listGroups_NoBonus)
                     {
                         // A plain match that shares an item with a bonus group handled just before
                         // is skipped. This stops it from destroying the item that was just
                         // upgraded.
-                        if (sos.list.Find(x => x.isHideCoroutineWorking || x.isDetonate) != null)
+                        if (group.list.Find(x => x.isHideCoroutineWorking || x.isDetonate) != null)
                             continue;
 
-                        foreach (Match3_Item item in sos.list)
+                        foreach (Match3_Item item in group.list)
                             ExplodeItem(item);
                     }
                 }
             }
             else if (listGroups_NoBonus.Count > 0)      // if found groups of items to explode
             {
-                foreach (Match3_Group sos in listGroups_NoBonus)
+                foreach (Match3_Group group in listGroups_NoBonus)
                 {
-                    foreach (Match3_Item item in sos.list)
+                    foreach (Match3_Item item in group.list)
                         ExplodeItem(item);
                 }
             }
@@ -831,9 +831,9 @@ namespace Match3
  
             if (exclude != null)
             {
-                foreach (Match3_Item_Type type_x in exclude)
+                foreach (Match3_Item_Type excludedType in exclude)
                 {
-                    listItemTypes.Remove(type_x);
+                    listItemTypes.Remove(excludedType);
                 }
             }
  
@@ -888,19 +888,19 @@ namespace Match3
                     if (!Match3_Cell.isValidAndEmpty(currentCell))
                         continue;
 
-                    List<Match3_Cell> listCells = new List<Match3_Cell>();
-                    if (FindItemForCell(ref listCells, currentCell))
+                    List<Match3_Cell> listPathCells = new List<Match3_Cell>();
+                    if (FindItemForCell(ref listPathCells, currentCell))
                     {
-                        Vector3[] path = new Vector3[listCells.Count];
-                        for (int i = 0; i < listCells.Count; i++)
+                        Vector3[] path = new Vector3[listPathCells.Count];
+                        for (int i = 0; i < listPathCells.Count; i++)
                         {
-                            path[i] = listCells[i].transform.localPosition;
+                            path[i] = listPathCells[i].transform.localPosition;
                         }
 
                         // If the path ends at a cell with no item, the top of the column was
                         // reached and a pooled or new item is spawned there. Otherwise the found
                         // item is moved out of its cell and down along the path.
-                        if (!Match3_Cell.isValidAndHaveItem(listCells[0]))
+                        if (!Match3_Cell.isValidAndHaveItem(listPathCells[0]))
                         {
                             Match3_Item newItem = GetNewItem(currentCell);
 
@@ -908,14 +908,14 @@ namespace Match3
                             // cell per spawn; two refills in column 2 start 1 and 2 cell sizes up,
                             // so they do not overlap while falling. listHeight is cleared on every
                             // pass.
-                            int height = listHeight.ContainsKey(listCells[0].X) ? listHeight[listCells[0].X] + 1 : 1;
-                            newItem.transform.localPosition = listCells[0].transform.localPosition + new Vector3(0, Match3_ConstContainer.CELL_SIZE * height, 0);
-                            listHeight[listCells[0].X] = height;
+                            int height = listHeight.ContainsKey(listPathCells[0].X) ? listHeight[listPathCells[0].X] + 1 : 1;
+                            newItem.transform.localPosition = listPathCells[0].transform.localPosition + new Vector3(0, Match3_ConstContainer.CELL_SIZE * height, 0);
+                            listHeight[listPathCells[0].X] = height;
                             newItem.MoveToCell(currentCell, path);
                         }
                         else
                         {
-                            Match3_Item itemToMove = listCells[0].Item;
+                            Match3_Item itemToMove = listPathCells[0].Item;
                             itemToMove.currentCell.SetItem(null);
                             itemToMove.SetCell(currentCell);
                             currentCell.SetItem(itemToMove);
@@ -1084,9 +1084,9 @@ namespace Match3
             {
                 if (direction == Match3_Direction.Right)    // change only references to cells
                 {
-                    Match3_Cell item2 = list[list.Count - 1];
+                    Match3_Cell movedCell = list[list.Count - 1];
                     list.RemoveAt(list.Count - 1);
-                    list.Insert(0, item2);
+                    list.Insert(0, movedCell);
 
                     // update coordinates for cell references
                     foreach (Match3_Cell cell in list)
@@ -1094,9 +1094,9 @@ namespace Match3
                 }
                 else if (direction == Match3_Direction.Left)    // change only references to cell
                 {
-                    Match3_Cell item2 = list[0];
+                    Match3_Cell movedCell = list[0];
                     list.RemoveAt(0);
-                    list.Add(item2);
+                    list.Add(movedCell);
 
                     // update coordinates for cell references
                     foreach (Match3_Cell cell in list)
@@ -1104,9 +1104,9 @@ namespace Match3
                 }
                 else if (direction == Match3_Direction.Top)     // change only references to cell
                 {
-                    Match3_Cell item2 = list[list.Count - 1]; ;
+                    Match3_Cell movedCell = list[list.Count - 1];
                     list.RemoveAt(list.Count - 1);
-                    list.Insert(0, item2);
+                    list.Insert(0, movedCell);
 
                     // update coordinates for cell references
                     foreach (Match3_Cell cell in list)
@@ -1114,9 +1114,9 @@ namespace Match3
                 }
                 else if (direction == Match3_Direction.Bottom)  // change only references to cell
                 {
-                    Match3_Cell item2 = list[0]; ;
+                    Match3_Cell movedCell = list[0];
                     list.RemoveAt(0);
-                    list.Add(item2);
+                    list.Add(movedCell);
 
                     // update coordinates for cell references
                     foreach (Match3_Cell cell in list)
@@ -1124,7 +1124,7 @@ namespace Match3
                 }
             }
 
-            int tmp = 0;
+            int listIndex = 0;
             if (direction == Match3_Direction.Right || direction == Match3_Direction.Left)
             {   // move row cell source list
 
@@ -1134,8 +1134,8 @@ namespace Match3
                 // the same way.
                 for (int i = rowIndex * ColumnCount; i < rowIndex * ColumnCount + ColumnCount; i++)
                 {
-                    listCells[i] = list[tmp];
-                    tmp++;
+                    listCells[i] = list[listIndex];
+                    listIndex++;
                 }
 
                 // update dirty items for next search
@@ -1155,8 +1155,8 @@ namespace Match3
                 {
                     // A column's cells sit one stride of ColumnCount apart, so column c at row i
                     // is index i * ColumnCount + c.
-                    listCells[i * ColumnCount + rowIndex] = list[tmp];
-                    tmp++;
+                    listCells[i * ColumnCount + rowIndex] = list[listIndex];
+                    listIndex++;
                 }
 
                 // update dirty items for next search
@@ -1229,18 +1229,18 @@ namespace Match3
         {
             if (listTasks != null)
             {
-                foreach (Match3_TaskBase task_x in listTasks)
+                foreach (Match3_TaskBase task in listTasks)
                 {
-                    if (task_x  is Match3_TaskItemStep)
+                    if (task is Match3_TaskItemStep)
                     {
-                        Match3_TaskItemStep task_y = task_x as Match3_TaskItemStep;
-                        if (task_y.itemType == item.type)
+                        Match3_TaskItemStep taskItemStep = task as Match3_TaskItemStep;
+                        if (taskItemStep.itemType == item.type)
                         {
-                            if(!task_y.needCheckBonus || task_y.itemBonus == item.bonus)
+                            if(!taskItemStep.needCheckBonus || taskItemStep.itemBonus == item.bonus)
                             {
-                                if (!task_y.IsDone())
+                                if (!taskItemStep.IsDone())
                                 {
-                                    spriteTask = task_y.GetSpriteItem();
+                                    spriteTask = taskItemStep.GetSpriteItem();
                                     return true;
                                 }
                             }
@@ -1258,8 +1258,8 @@ namespace Match3
             {
                 _isHelpShowing = true;
                 // Range with ints excludes the upper bound, so any listed item can be chosen.
-                _isHelpingItem = listCanMovingItems[UnityEngine.Random.Range(0, listCanMovingItems.Count)];
-                _isHelpingItem.ShowHelp();
+                _helpingItem = listCanMovingItems[UnityEngine.Random.Range(0, listCanMovingItems.Count)];
+                _helpingItem.ShowHelp();
             }
         }
 
@@ -1269,8 +1269,8 @@ namespace Match3
             // hint by 5 seconds.
             _timeWithoutActivity = 0;
             _isHelpShowing = false;
-            if (_isHelpingItem != null)
-                _isHelpingItem.StopHelp();
+            if (_helpingItem != null)
+                _helpingItem.StopHelp();
         }
 
         /// <summary>
