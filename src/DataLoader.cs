@@ -17,68 +17,67 @@ public static class DataLoader {
 	
 	public static void SaveProgress(ProgressData data) {
 		try {						
-			XmlDocument loginXmlDocument = new XmlDocument();
-			loginXmlDocument.AppendChild(loginXmlDocument.CreateXmlDeclaration("1.0", "utf-8", string.Empty));
-			XmlNode xmlNodeBody = loginXmlDocument.CreateElement("body");
-			loginXmlDocument.AppendChild(xmlNodeBody);
+			XmlDocument progressXmlDocument = new XmlDocument();
+			progressXmlDocument.AppendChild(progressXmlDocument.CreateXmlDeclaration("1.0", "utf-8", string.Empty));
+			XmlNode xmlNodeBody = progressXmlDocument.CreateElement("body");
+			progressXmlDocument.AppendChild(xmlNodeBody);
 
-			MiniGameHelper.AddNode(ref loginXmlDocument, "nameOfHero", data.nameOfHero, xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "coins", data.currentCoins.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "coinsSpentOnClothes", data.currentCoinsSpentOnClothes.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "crystals", data.currentDiamonds.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "crystalsSpentOnClothes", data.currentDiamondsSpentOnClothes.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "level", data.currentLevel.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "levelProgress", data.currentProgressLevel.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "health", data.currentHealth.ToString(), xmlNodeBody);			
-			MiniGameHelper.AddNode(ref loginXmlDocument, "food", data.currentFood.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "smile", data.currentSmile.ToString(), xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "dateSave", data.dateSave.ToString(), xmlNodeBody);							
-			MiniGameHelper.AddNode(ref loginXmlDocument, "lastMapLevelUpDoneName", data.lastMapLevelUpDoneName, xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "tutorial_1_finished", data.tutorial1Finished.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "nameOfHero", data.nameOfHero, xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "coins", data.currentCoins.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "coinsSpentOnClothes", data.currentCoinsSpentOnClothes.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "crystals", data.currentDiamonds.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "crystalsSpentOnClothes", data.currentDiamondsSpentOnClothes.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "level", data.currentLevel.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "levelProgress", data.currentProgressLevel.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "health", data.currentHealth.ToString(), xmlNodeBody);			
+			MiniGameHelper.AddNode(ref progressXmlDocument, "food", data.currentFood.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "smile", data.currentSmile.ToString(), xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "dateSave", data.dateSave.ToString(), xmlNodeBody);							
+			MiniGameHelper.AddNode(ref progressXmlDocument, "lastMapLevelUpDoneName", data.lastMapLevelUpDoneName, xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "tutorial_1_finished", data.tutorial1Finished.ToString(), xmlNodeBody);
 
-			XmlNode xmlNodeHero = MiniGameHelper.AddNode(ref loginXmlDocument, "hero", string.Empty, xmlNodeBody);			
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentHatID", data.currentHeroHatID.ToString(), xmlNodeHero);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentGlassesID", data.currentHeroGlassesID.ToString(), xmlNodeHero);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentMouthID", data.currentHeroMouthID.ToString(), xmlNodeHero);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentClothesID", data.currentHeroClothesID.ToString(), xmlNodeHero);
+			XmlNode xmlNodeHero = MiniGameHelper.AddNode(ref progressXmlDocument, "hero", string.Empty, xmlNodeBody);			
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentHatID", data.currentHeroHatID.ToString(), xmlNodeHero);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentGlassesID", data.currentHeroGlassesID.ToString(), xmlNodeHero);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentMouthID", data.currentHeroMouthID.ToString(), xmlNodeHero);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentClothesID", data.currentHeroClothesID.ToString(), xmlNodeHero);
 
-			XmlNode xmlNodeRoom = MiniGameHelper.AddNode(ref loginXmlDocument, "room", string.Empty, xmlNodeBody);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentWallID", data.currentRoomWallID.ToString(), xmlNodeRoom);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentFloorID", data.currentRoomFloorID.ToString(), xmlNodeRoom);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentCarpetID", data.currentRoomCarpetID.ToString(), xmlNodeRoom);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "currentWindowID", data.currentRoomWindowID.ToString(), xmlNodeRoom);
+			XmlNode xmlNodeRoom = MiniGameHelper.AddNode(ref progressXmlDocument, "room", string.Empty, xmlNodeBody);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentWallID", data.currentRoomWallID.ToString(), xmlNodeRoom);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentFloorID", data.currentRoomFloorID.ToString(), xmlNodeRoom);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentCarpetID", data.currentRoomCarpetID.ToString(), xmlNodeRoom);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "currentWindowID", data.currentRoomWindowID.ToString(), xmlNodeRoom);
 
-			XmlNode xmlNodeInventory = MiniGameHelper.AddNode(ref loginXmlDocument, "inventory", string.Empty, xmlNodeBody);
+			XmlNode xmlNodeInventory = MiniGameHelper.AddNode(ref progressXmlDocument, "inventory", string.Empty, xmlNodeBody);
 			for(int i = 0; i < data.listInventoryClothesID.Count; i++) {
-				MiniGameHelper.AddNode(ref loginXmlDocument, "itemClothes", data.listInventoryClothesID[i].ToString(), xmlNodeInventory);
+				MiniGameHelper.AddNode(ref progressXmlDocument, "itemClothes", data.listInventoryClothesID[i].ToString(), xmlNodeInventory);
 			}
 			for(int i = 0; i < data.listInventoryInteriorID.Count; i++) {
-				MiniGameHelper.AddNode(ref loginXmlDocument, "itemInterior", data.listInventoryInteriorID[i].ToString(), xmlNodeInventory);
+				MiniGameHelper.AddNode(ref progressXmlDocument, "itemInterior", data.listInventoryInteriorID[i].ToString(), xmlNodeInventory);
 			}
 
 			ProgressDataBonuses bonusData;
 			bonusData = data.listBonuses.Find(x => x.bonus == Match3_PlayerBonus.Bonus1);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "Bonus1", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "Bonus1", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
 
 			bonusData = data.listBonuses.Find(x => x.bonus == Match3_PlayerBonus.Bonus2);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "Bonus2", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "Bonus2", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
 
 			bonusData = data.listBonuses.Find(x => x.bonus == Match3_PlayerBonus.Bonus3);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "Bonus3", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "Bonus3", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
 
 			bonusData = data.listBonuses.Find(x => x.bonus == Match3_PlayerBonus.Bonus4);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "Bonus4", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "Bonus4", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
 
 			bonusData = data.listBonuses.Find(x => x.bonus == Match3_PlayerBonus.Bonus5);
-			MiniGameHelper.AddNode(ref loginXmlDocument, "Bonus5", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
+			MiniGameHelper.AddNode(ref progressXmlDocument, "Bonus5", bonusData != null ? bonusData.count.ToString() : "0", xmlNodeInventory);
 
 
-			DESCryptoServiceProvider pri = new DESCryptoServiceProvider();
-			pri.Key = Key;
-			pri.IV = IV;
+			DESCryptoServiceProvider alg = new DESCryptoServiceProvider();
+			alg.Key = Key;
+			alg.IV = IV;
 	
-			byte[] dataRijndael = MiniGameHelper.Encrypt(loginXmlDocument.OuterXml, pri);
-			string encryptedstring = Convert.ToBase64String(dataRijndael);
+			string encryptedstring = Convert.ToBase64String(MiniGameHelper.Encrypt(progressXmlDocument.OuterXml, alg));
 
 			FileStream fs = File.Open(Room_ConstContainer.FILE_PROGRESS_PATH, File.Exists(Room_ConstContainer.FILE_PROGRESS_PATH) ? FileMode.Truncate : FileMode.Create);
 			fs.Close();
@@ -117,10 +116,10 @@ public static class DataLoader {
 	static bool LoadServerData(out ProgressData data) {
 		try {
 			if(NetManager.Instance.currentProgress.Length > 0) {
-				DESCryptoServiceProvider pri = new DESCryptoServiceProvider();
-				pri.Key = Key;
-				pri.IV = IV;
-				string decryptedstring = MiniGameHelper.Decrypt(Convert.FromBase64String(NetManager.Instance.currentProgress), pri);
+				DESCryptoServiceProvider alg = new DESCryptoServiceProvider();
+				alg.Key = Key;
+				alg.IV = IV;
+				string decryptedstring = MiniGameHelper.Decrypt(Convert.FromBase64String(NetManager.Instance.currentProgress), alg);
 				
 				return ParseProgressDataXML(decryptedstring, out data);
 			}
@@ -140,10 +139,10 @@ public static class DataLoader {
 	public static bool LoadLocalProgress(out ProgressData data) {
 		try {
 			if(File.Exists(Room_ConstContainer.FILE_PROGRESS_PATH)) {
-				DESCryptoServiceProvider pri = new DESCryptoServiceProvider();
-				pri.Key = Key;
-				pri.IV = IV;
-				string decryptedstring = MiniGameHelper.Decrypt(Convert.FromBase64String(File.ReadAllText(Room_ConstContainer.FILE_PROGRESS_PATH)), pri);
+				DESCryptoServiceProvider alg = new DESCryptoServiceProvider();
+				alg.Key = Key;
+				alg.IV = IV;
+				string decryptedstring = MiniGameHelper.Decrypt(Convert.FromBase64String(File.ReadAllText(Room_ConstContainer.FILE_PROGRESS_PATH)), alg);
 				
 				return ParseProgressDataXML(decryptedstring, out data);
 			}
@@ -189,7 +188,7 @@ public static class DataLoader {
 	public static void LoadLevelData(out List<LevelData> list) {
 		list = new List<LevelData>();		
 		XmlDocument xmlDoc = new XmlDocument();
-		xmlDoc.LoadXml((Resources.Load("LevelData") as TextAsset).text);
+		xmlDoc.LoadXml((Resources.Load(Room_ConstContainer.XML_LEVELDATA_PATH) as TextAsset).text);
 		XmlNode xmlNodeBody = xmlDoc.SelectSingleNode("//levels");
 		XmlNodeList xmlNodeList = xmlNodeBody.SelectNodes("level");
 		foreach(XmlNode node in xmlNodeList) {
@@ -256,7 +255,7 @@ public static class DataLoader {
 		
 		dic = new Dictionary<string, string>();
 		XmlDocument xmlDoc = new XmlDocument();
-		xmlDoc.LoadXml((Resources.Load("Localization") as TextAsset).text);
+		xmlDoc.LoadXml((Resources.Load(Room_ConstContainer.XML_LOCALIZATION_PATH) as TextAsset).text);
 		XmlNode xmlNodeBody = xmlDoc.SelectSingleNode("//body");
 		XmlNodeList xmlNodeList = xmlNodeBody.SelectNodes("text");
 		foreach(XmlNode node in xmlNodeList) {
@@ -336,7 +335,7 @@ public static class DataLoader {
 			XmlNode xmlNodeBody = xmlDoc.SelectSingleNode("//body");
 
 			XmlNode element = xmlNodeBody.SelectSingleNode("nameOfHero");
-			data.nameOfHero = element != null ? element.InnerText : "Toma1";
+			data.nameOfHero = element != null ? element.InnerText : Room_ConstContainer.TOMA1_NAME_OF_HERO;
 
 			data.currentCoins = Convert.ToInt32(xmlNodeBody.SelectSingleNode("coins").InnerText);
 			element = xmlNodeBody.SelectSingleNode("coinsSpentOnClothes");

@@ -188,7 +188,7 @@ public class GameManager : MonoBehaviour
         DestroyLocalNotifications();
         // Needs decay from this moment; the time spent while closed is applied from the saved date
         // in InitProgress.
-        _timeNeedsUpdate = Time.realtimeSinceStartup; ;
+        _timeNeedsUpdate = Time.realtimeSinceStartup;
         // The hero must be instantiated before InitProgress, which reads HeroBase.Instance.
         MiniGameHelper.InstanceObject<GameObject>(Room_ConstContainer.GetHeroPrefabPath(DataLoader.LoadedProgressData.nameOfHero));
         InitProgress(DataLoader.LoadedProgressData);
@@ -223,9 +223,9 @@ public class GameManager : MonoBehaviour
             }
             // The per-minute rates match InitProgress, so offline and online decay are equal. For
             // example, food falls by 0.0027 a minute and reaches 0 from 1 after about 370 minutes.
-            CurrentFood -= timeUpdate * 0.00270f;
-            CurrentSmile -= timeUpdate * 0.00130f;
-            CurrentHealth -= timeUpdate * 0.00080f;
+            CurrentFood -= timeUpdate * Room_ConstContainer.NEED_FOR_FOOD_DECREASE_INMINUTE;
+            CurrentSmile -= timeUpdate * Room_ConstContainer.NEED_FOR_SMILE_DECREASE_INMINUTE;
+            CurrentHealth -= timeUpdate * Room_ConstContainer.NEED_FOR_HEALTH_DECREASE_INMINUTE;
         }
     }
 
@@ -296,18 +296,18 @@ public class GameManager : MonoBehaviour
         DataLoader.LoadDefaultProgress(out defaultData);
         DataLoader.SaveProgress(defaultData);
         NetManager.Instance.ResetBonuses();
-        SceneManager.LoadScene("MainMenu");
+        SceneManager.LoadScene(Room_ConstContainer.SCENE_MAINMENU_NAME);
     }
 
     public void HeroGrowUp()
     {
         // Growth goes Toma1 to Toma2 to Toma4; Toma4 and unknown heroes stay as they are.
         if (HeroBase.Instance == null || HeroBase.Instance is HeroToma4) return;
-        string nextHeroName = HeroBase.Instance is HeroToma2 ? "Toma4" : HeroBase.Instance is HeroToma1 ? "Toma2" : string.Empty;
+        string nextHeroName = HeroBase.Instance is HeroToma2 ? Room_ConstContainer.TOMA4_NAME_OF_HERO : HeroBase.Instance is HeroToma1 ? Room_ConstContainer.TOMA2_NAME_OF_HERO : string.Empty;
         if (string.IsNullOrEmpty(nextHeroName)) return;
         HeroBase.DestroyInstance();
 		RoomObject lRoom = RoomObject.Instance;
-		MiniGameHelper.InstanceObject<GameObject>("Particles/Prefabs/Room_GrowUp", lRoom.transform);
+		MiniGameHelper.InstanceObject<GameObject>(Room_ConstContainer.PARTICLE_GROWUP_PATH, lRoom.transform);
 		HeroBase lNewHero = MiniGameHelper.InstanceObject<HeroBase>(Room_ConstContainer.GetHeroPrefabPath(nextHeroName), lRoom.transform);
         bool isNextToma2 = lNewHero is HeroToma2;
         Room_ShopSection lSection = isNextToma2 ? Room_ShopSection.ClothesToma2 : Room_ShopSection.ClothesToma4;
@@ -415,9 +415,9 @@ public class GameManager : MonoBehaviour
                     return string.Empty;
                 // Moves to the map after the last one done. An unknown name gives IndexOf -1 and
                 // so the first map. After the last map the clamp repeats the final one.
-                int num = lLevelData.listLevelUpGames.IndexOf(_lastMapLevelUpDoneName) + 1;
-                num = Mathf.Clamp(num, 0, lLevelData.listLevelUpGames.Count - 1);
-                return lLevelData.path + lLevelData.listLevelUpGames[num];
+                int nextMapIndex = lLevelData.listLevelUpGames.IndexOf(_lastMapLevelUpDoneName) + 1;
+                nextMapIndex = Mathf.Clamp(nextMapIndex, 0, lLevelData.listLevelUpGames.Count - 1);
+                return lLevelData.path + lLevelData.listLevelUpGames[nextMapIndex];
             default: 
                 // For levels above 1, half the time a needs map is taken from the previous level.
                 if (CurrentLevel > 1 && UnityEngine.Random.Range(0, 2) == 0)
@@ -440,9 +440,9 @@ public class GameManager : MonoBehaviour
         // Offline decay uses minutes since the save and the same rates as FixedUpdate; the clamp
         // keeps each need at 0 or above.
         float timePassed = (float)(DateTime.Now - data.dateSave).TotalMinutes;
-        CurrentHealth = data.currentHealth - timePassed * 0.00080f;
-        CurrentFood = data.currentFood - timePassed * 0.00270f;
-        CurrentSmile = data.currentSmile - timePassed * 0.00130f;
+        CurrentHealth = data.currentHealth - timePassed * Room_ConstContainer.NEED_FOR_HEALTH_DECREASE_INMINUTE;
+        CurrentFood = data.currentFood - timePassed * Room_ConstContainer.NEED_FOR_FOOD_DECREASE_INMINUTE;
+        CurrentSmile = data.currentSmile - timePassed * Room_ConstContainer.NEED_FOR_SMILE_DECREASE_INMINUTE;
         _lastMapLevelUpDoneName = data.lastMapLevelUpDoneName;
         HeroBase lHero = HeroBase.Instance;
         Room_ShopSection lSection = lHero.GetShopSection();
@@ -456,11 +456,11 @@ public class GameManager : MonoBehaviour
         lHero.SetCurrent(data.currentHeroGlassesID, lSection, Room_ClothesType.Glasses);
         lHero.SetCurrent(data.currentHeroMouthID, lSection, Room_ClothesType.Mouth);
         lHero.SetCurrent(data.currentHeroClothesID, lSection, Room_ClothesType.Clothes);
-        RoomObject lStaticObject = RoomObject.Instance;
-        lStaticObject.SetCurrent(data.currentRoomWallID, Room_InteriorType.Wall, true);
-		lStaticObject.SetCurrent(data.currentRoomFloorID, Room_InteriorType.Floor, true);
-		lStaticObject.SetCurrent(data.currentRoomCarpetID, Room_InteriorType.Carpet, true);
-		lStaticObject.SetCurrent(data.currentRoomWindowID, Room_InteriorType.Window, true);
+        RoomObject lRoom = RoomObject.Instance;
+        lRoom.SetCurrent(data.currentRoomWallID, Room_InteriorType.Wall, true);
+		lRoom.SetCurrent(data.currentRoomFloorID, Room_InteriorType.Floor, true);
+		lRoom.SetCurrent(data.currentRoomCarpetID, Room_InteriorType.Carpet, true);
+		lRoom.SetCurrent(data.currentRoomWindowID, Room_InteriorType.Window, true);
         // Items are added on top of the current inventory, so running this twice duplicates
         // entries.
         foreach (int clothesID in data.listInventoryClothesID)
@@ -471,9 +471,9 @@ public class GameManager : MonoBehaviour
         {
             inventory.AddInterior(interiorID);
         }
-        foreach (ProgressDataBonuses listBonuse in data.listBonuses)
+        foreach (ProgressDataBonuses bonusData in data.listBonuses)
         {
-            inventory.AddPlayerBonus(listBonuse.bonus, listBonuse.count);
+            inventory.AddPlayerBonus(bonusData.bonus, bonusData.count);
         }
     }
 
@@ -485,14 +485,14 @@ public class GameManager : MonoBehaviour
         for (int i = CurrentLevel + 1; i <= value; i++)
         { 
             LevelData data = experience.GetLevelData(i);
-            foreach (Gift listTakeLevelGift in data.listTakeLevelGifts)
+            foreach (Gift gift in data.listTakeLevelGifts)
             {
-                listTakeLevelGift.GetToPlayer();
+                gift.GetToPlayer();
             }
             if (data.listTakeLevelGifts.Count > 0)
 	            RoomManager.Instance.ShowPopup(PopupType.LevelUpBonuses, 0, new object[] { LocalizationManager.Instance.GetText("LevelUpBonuses_TitleWin"), data.listTakeLevelGifts }, null, null, true);
         }
-        _currentLevelCode = (value - 7) * 4; ;
+        _currentLevelCode = (value - 7) * 4;
         if (OnHeroLevelChange != null)
             OnHeroLevelChange(value);
         if (offset != 0)
@@ -501,9 +501,9 @@ public class GameManager : MonoBehaviour
         // by 1.0, which clamps to 0.
         if (offset > 0)
         {
-            CurrentFood -= 0.5f * offset;
-            CurrentHealth -= 0.15f * offset;
-            CurrentSmile -= 0.25f * offset;
+            CurrentFood -= Room_ConstContainer.NEED_FOR_FOOD_DECREASE_ONLEVELUP * offset;
+            CurrentHealth -= Room_ConstContainer.NEED_FOR_HEALTH_DECREASE_ONLEVELUP * offset;
+            CurrentSmile -= Room_ConstContainer.NEED_FOR_SMILE_DECREASE_ONLEVELUP * offset;
             if (OnHeroLevelUp != null)
                 OnHeroLevelUp(value, offset);
         }
@@ -511,14 +511,14 @@ public class GameManager : MonoBehaviour
 
     void InitLevel(int value)
     {
-        _currentLevelCode = (value - 7) * 4; ;
+        _currentLevelCode = (value - 7) * 4;
         if (OnHeroLevelChange != null)
             OnHeroLevelChange(value);
     }
 
     void InitExperience(int value)
     {
-        _currentExperienceCode = (value - 7) * 4; ;
+        _currentExperienceCode = (value - 7) * 4;
         if (OnExperienceChange != null)
             OnExperienceChange(value);
     }
@@ -534,13 +534,13 @@ public class GameManager : MonoBehaviour
                 _lastMapLevelUpDoneName = mapData.MapName;
                 break;
             case Match3_Item_Sprite_Set.Food:
-                CurrentFood += 0.5f;
+                CurrentFood += Match3_ConstContainer.NEED_FOR_FOOD_INCREASE_FOR_WIN;
                 break;
             case Match3_Item_Sprite_Set.Smile:
-                CurrentSmile += 0.35f;
+                CurrentSmile += Match3_ConstContainer.NEED_FOR_SMILE_INCREASE_FOR_WIN;
                 break;
             case Match3_Item_Sprite_Set.Health:
-                CurrentHealth += 0.25f;
+                CurrentHealth += Match3_ConstContainer.NEED_FOR_HEALTH_INCREASE_FOR_WIN;
                 break;
         }
     }

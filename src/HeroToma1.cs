@@ -130,7 +130,7 @@ public class HeroToma1 : HeroBase
 
 	public override string GetHeroName()
 	{
-		return "Toma1";
+		return Room_ConstContainer.TOMA1_NAME_OF_HERO;
 	}
 
 	public void Smile()
@@ -166,33 +166,33 @@ public class HeroToma1 : HeroBase
 		}
 
 
-		AnimatorStateInfo infa = _animator.GetCurrentAnimatorStateInfo(0);
+		AnimatorStateInfo state = _animator.GetCurrentAnimatorStateInfo(0);
 
-		if (infa.IsName("Ожидание") && !_isBusy)
+		if (state.IsName("Ожидание") && !_isBusy)
 		{
 			GesturePoint firstPoint = _listPoints[0];
 			GesturePoint secondPoint = _listPoints[1];
 
 			// Point 0 then point 1 plays the smile; the reverse order plays the cry. Other pairs
 			// are just discarded.
-			bool b1 = (firstPoint == _listGesturePoints[0]);
-			bool b2 = (secondPoint == _listGesturePoints[1]);
+			bool isFirstMatch = (firstPoint == _listGesturePoints[0]);
+			bool isSecondMatch = (secondPoint == _listGesturePoints[1]);
 
-			if (b1 && b2)
+			if (isFirstMatch && isSecondMatch)
 			{
-				Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
+				Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
 				_audio.PlayOneShot(_clipPoof);
 
 				SetAnimationTriggerHard("Улыбка начало");
 			}
 			else
 			{
-				b1 = (firstPoint == _listGesturePoints[1]);
-				b2 = (secondPoint == _listGesturePoints[0]);
+				isFirstMatch = (firstPoint == _listGesturePoints[1]);
+				isSecondMatch = (secondPoint == _listGesturePoints[0]);
 
-				if (b1 && b2)
+				if (isFirstMatch && isSecondMatch)
 				{
-					Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
+					Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
 					_audio.PlayOneShot(_clipPoof);
 
 					SetAnimationTriggerHard("Плач");
@@ -259,28 +259,28 @@ public class HeroToma1 : HeroBase
 			}
 		}
 
-		bool b1 = GameManager.Instance.CurrentFood < 0.5f;
-		bool b2 = GameManager.Instance.CurrentHealth < 0.5f;
-		bool b3 = GameManager.Instance.CurrentSmile < 0.5f;
+		bool isHungry = GameManager.Instance.CurrentFood < 0.5f;
+		bool isIllness = GameManager.Instance.CurrentHealth < 0.5f;
+		bool isUnkind = GameManager.Instance.CurrentSmile < 0.5f;
 
 		// Number of needs below half. Chance to react with a sad mood: 1 need 40%, 2 needs 55%, 3
 		// needs 80%; e.g. two low needs and a roll of 54 pick a sad mood.
-		int count = 0 + (b1 ? 1 : 0) + (b2 ? 1 : 0) + (b3 ? 1 : 0);
+		int count = 0 + (isHungry ? 1 : 0) + (isIllness ? 1 : 0) + (isUnkind ? 1 : 0);
 
-		int p1 = (count == 3 ? 80 : (count == 2 ? 55 : (count == 1 ? 40 : 0)));
+		int chance = (count == 3 ? 80 : (count == 2 ? 55 : (count == 1 ? 40 : 0)));
 
-		if (count > 0 && firstRoll < p1)
+		if (count > 0 && firstRoll < chance)
 		{
 			// "Cry" is added again for low health, doubling its weight: e.g. with low health only,
 			// Cry has 2 of 3 chances.
 			List<string> list = new List<string> { "Cry", "No" };
 
-			if (b1)
+			if (isHungry)
 			{
 				list.Add("Eat");
 			}
 
-			if (b2)
+			if (isIllness)
 			{
 				list.Add("Cry");
 			}

@@ -89,17 +89,17 @@ public class HeroToma2 : HeroBase
 
 	void Update()
 	{
-		UICamera.MouseOrTouch Touch = UICamera.GetTouch(0, false);
+		UICamera.MouseOrTouch touch = UICamera.GetTouch(0, false);
 
-		if (Touch != null)
+		if (touch != null)
 		{
 			// Only a touch on nothing or on the UI camera drives the pet's gesture; a touch on any
 			// other object falls through and ends the gesture.
-			if (Touch.current == null || Touch.current == Room.RoomManager.Instance.cameraUI.gameObject)
+			if (touch.current == null || touch.current == Room.RoomManager.Instance.cameraUI.gameObject)
 			{
 				// A zero deltaTime marks the first frame of the touch, which arms gesture
 				// tracking; later frames move the trail sphere after the pointer.
-				if (Touch.deltaTime == 0)
+				if (touch.deltaTime == 0)
 				{
 					_isGestureActive = true;
 				}
@@ -167,7 +167,7 @@ public class HeroToma2 : HeroBase
 	
 	public override string GetHeroName()
 	{
-		return "Toma2";
+		return Room_ConstContainer.TOMA2_NAME_OF_HERO;
 	}
 
 	void OnGestureEnter(GesturePoint point)
@@ -205,7 +205,7 @@ public class HeroToma2 : HeroBase
 			    _listPoints[1] == _pointCenter &&
 			    _listPoints[2] == _pointTop)
 			{
-				Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
+				Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
 				_audio.PlayOneShot(_clipPoof);
 				SetAnimationTriggerHard(
 					GameManager.Instance.CurrentFood < 0.25f 
@@ -230,7 +230,7 @@ public class HeroToma2 : HeroBase
 				    (_listPoints[3] == _pointBot || _listPoints[3] == _pointCenter) &&
 				    _listPoints[4] == _pointBotRight)
 				{
-					Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
+					Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
 					_audio.PlayOneShot(_clipPoof);
 					SetAnimationTriggerHard(
 						GameManager.Instance.CurrentSmile < 0.25f 
@@ -251,7 +251,7 @@ public class HeroToma2 : HeroBase
 				         (_listPoints[3] == _pointBot || _listPoints[3] == _pointCenter) &&
 				         _listPoints[4] == _pointTopRight)
 				{
-					Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
+					Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0, 1.2f, 0), Quaternion.identity);
 					_audio.PlayOneShot(_clipPoof);
 					SetAnimationTriggerHard(
 						GameManager.Instance.CurrentHealth < 0.25f 

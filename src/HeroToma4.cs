@@ -190,7 +190,7 @@ public class HeroToma4 : HeroBase
 
 	public override string GetHeroName ()
 	{
-		return "Toma4";
+		return Room_ConstContainer.TOMA4_NAME_OF_HERO;
 	}
 
 	void OnGestureEnter (GesturePoint point)
@@ -226,7 +226,7 @@ public class HeroToma4 : HeroBase
 			// Bottom to centre to top: greeting, or the illness animation when food is below 0.25.
 			if((_listPoints[0] == _pointBot) && (_listPoints[1] == _pointCenter) && (_listPoints[2] == _pointTop))
 			{
-				Object.Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0f, 1.2f, 0f), Quaternion.identity);
+				Object.Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0f, 1.2f, 0f), Quaternion.identity);
 				_audio.PlayOneShot(_clipPoof);
 				SetAnimationTriggerHard(GameManager.Instance.CurrentFood < 0.25f ? "Болезнь" : "Приветствие");
 			}
@@ -236,13 +236,13 @@ public class HeroToma4 : HeroBase
 			}
 			else if((_listPoints[0] == _pointBotLeft) && ((_listPoints[1] == _pointBot) || (_listPoints[1] == _pointCenter)) && (_listPoints[2] == _pointBotRight) && ((_listPoints[3] == _pointBot) || (_listPoints[3] == _pointCenter)) && (_listPoints[4] == _pointBotLeft) || (_listPoints[0] == _pointBotRight) && ((_listPoints[1] == _pointBot) || (_listPoints[1] == _pointCenter)) && (_listPoints[2] == _pointBotLeft) && ((_listPoints[3] == _pointBot) || (_listPoints[3] == _pointCenter)) && (_listPoints[4] == _pointBotRight))
 			{
-				Object.Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0f, 1.2f, 0f), Quaternion.identity);
+				Object.Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0f, 1.2f, 0f), Quaternion.identity);
 				_audio.PlayOneShot(_clipPoof);
 				SetAnimationTriggerHard(GameManager.Instance.CurrentSmile < 0.25f ? "Болезнь" : "Танец");
 			}
 			else if((_listPoints[0] == _pointTopLeft) && ((_listPoints[1] == _pointBot) || (_listPoints[1] == _pointCenter)) && (_listPoints[2] == _pointTopRight) && ((_listPoints[3] == _pointBot) || (_listPoints[3] == _pointCenter)) && (_listPoints[4] == _pointTopLeft) || (_listPoints[0] == _pointTopRight) && ((_listPoints[1] == _pointBot) || (_listPoints[1] == _pointCenter)) && (_listPoints[2] == _pointTopLeft) && ((_listPoints[3] == _pointBot) || (_listPoints[3] == _pointCenter)) && (_listPoints[4] == _pointTopRight))
 			{
-				Object.Instantiate(Resources.Load("Particles/Prefabs/Room_Poof"), transform.position + new Vector3(0f, 1.2f, 0f), Quaternion.identity);
+				Object.Instantiate(Resources.Load(Room_ConstContainer.PARTICLE_POOF_PATH), transform.position + new Vector3(0f, 1.2f, 0f), Quaternion.identity);
 				_audio.PlayOneShot(_clipPoof);
 				SetAnimationTriggerHard(GameManager.Instance.CurrentHealth < 0.25f ? "Болезнь" : "Ласка 0");
 			}
