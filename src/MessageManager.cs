@@ -35,8 +35,8 @@ public class MessageManager : ManagerBase
 	[SerializeField] protected UILabel _labelButtonCancel = null;
 	#endregion
 	private TweenScale _tweenScalePopup = null;
-	private Coroutine _DelayCoroutine1;
-	private Coroutine _DelayCoroutine2;
+	private Coroutine _delayCoroutineOk;
+	private Coroutine _delayCoroutineCancel;
 
 
 	/// <summary>
@@ -71,35 +71,35 @@ public class MessageManager : ManagerBase
 
 			// A missing button setting defaults to hidden with empty text and no delay; a wrong
 			// type in args throws and hides the popup.
-			var _windowSettingOk = (args.Length > 1) ? (MessageButtonSettings)args[1] :
+			var settingsOk = (args.Length > 1) ? (MessageButtonSettings)args[1] :
 				new MessageButtonSettings();
-			var _windowSettingCancel = (args.Length > 2) ? (MessageButtonSettings)args[2] :
+			var settingsCancel = (args.Length > 2) ? (MessageButtonSettings)args[2] :
 				new MessageButtonSettings();
 
-			MiniGameHelper.SetUIWidgetVisible(_buttonOk, _windowSettingOk.IsVisible);
-			MiniGameHelper.SetUIWidgetVisible(_buttonCancel, _windowSettingCancel.IsVisible);
+			MiniGameHelper.SetUIWidgetVisible(_buttonOk, settingsOk.IsVisible);
+			MiniGameHelper.SetUIWidgetVisible(_buttonCancel, settingsCancel.IsVisible);
 
-			MiniGameHelper.SetUILabelText(_labelButtonOk, _windowSettingOk.Text);
-			MiniGameHelper.SetUILabelText(_labelButtonCancel, _windowSettingCancel.Text);
+			MiniGameHelper.SetUILabelText(_labelButtonOk, settingsOk.Text);
+			MiniGameHelper.SetUILabelText(_labelButtonCancel, settingsCancel.Text);
 
 			MiniGameHelper.SetUIButtonState(_buttonOk, _colliderButtonOk, UIButtonColor.State.Normal);
 			MiniGameHelper.SetUIButtonState(_buttonCancel, _colliderButtonCancel, UIButtonColor.State.Normal);
 
 			var pos = _buttonOk.transform.localPosition;
 			// With both buttons visible they sit at -155 and 155; a single button is centred.
-			_buttonOk.transform.localPosition = new Vector3(_windowSettingOk.IsVisible && _windowSettingCancel.IsVisible ? -155 : 0, pos.y, pos.z);
+			_buttonOk.transform.localPosition = new Vector3(settingsOk.IsVisible && settingsCancel.IsVisible ? -155 : 0, pos.y, pos.z);
 			pos = _buttonCancel.transform.localPosition;
-			_buttonCancel.transform.localPosition = new Vector3(_windowSettingOk.IsVisible && _windowSettingCancel.IsVisible ? 155 : 0, pos.y, pos.z);
+			_buttonCancel.transform.localPosition = new Vector3(settingsOk.IsVisible && settingsCancel.IsVisible ? 155 : 0, pos.y, pos.z);
 
 			_panel.alpha = 1;
 
-			if (_windowSettingOk.Delay > 0)
+			if (settingsOk.Delay > 0)
 			{
-				_DelayCoroutine1 = StartCoroutine(DelayButtonCoroutine(_buttonOk, _labelButtonOk, _colliderButtonOk, _windowSettingOk.Delay));
+				_delayCoroutineOk = StartCoroutine(DelayButtonCoroutine(_buttonOk, _labelButtonOk, _colliderButtonOk, settingsOk.Delay));
 			}
-			if (_windowSettingCancel.Delay > 0)
+			if (settingsCancel.Delay > 0)
 			{
-				_DelayCoroutine2 = StartCoroutine(DelayButtonCoroutine(_buttonCancel, _labelButtonCancel, _colliderButtonCancel, _windowSettingCancel.Delay));
+				_delayCoroutineCancel = StartCoroutine(DelayButtonCoroutine(_buttonCancel, _labelButtonCancel, _colliderButtonCancel, settingsCancel.Delay));
 			}
 
 			StartCoroutine(ShowCoroutine());
@@ -162,9 +162,9 @@ public class MessageManager : ManagerBase
 			MusicManager.PlayOneShot(Room_AudioClipType.ClickButton);
 			// Clearing the reference is not needed here; the HidePopup call below also stops every
 			// coroutine.
-			if (_DelayCoroutine1 != null)
+			if (_delayCoroutineOk != null)
 			{
-				StopCoroutine(_DelayCoroutine1);
+				StopCoroutine(_delayCoroutineOk);
 			}
 			HidePopup();
 			if (OnClickButtonOk != null)
@@ -179,9 +179,9 @@ public class MessageManager : ManagerBase
 		if (isVisible)
 		{
 			MusicManager.PlayOneShot(Room_AudioClipType.ClickButton);
-			if (_DelayCoroutine2 != null)
+			if (_delayCoroutineCancel != null)
 			{
-				StopCoroutine(_DelayCoroutine2);
+				StopCoroutine(_delayCoroutineCancel);
 			}
 			HidePopup();
 			if (OnClickButtonCancel != null)
@@ -217,17 +217,17 @@ public class MessageManager : ManagerBase
 				var baseText = label.text;
 				// Counts down in whole seconds, rounding up: a 2.5 second delay shows "(3)", then
 				// "(2)", "(1)" and "(0)" as it ticks.
-				var i = Mathf.CeilToInt(delay);
-				MiniGameHelper.SetUILabelText(label, baseText + "(" + i.ToString() + ")");
+				var shownSeconds = Mathf.CeilToInt(delay);
+				MiniGameHelper.SetUILabelText(label, baseText + "(" + shownSeconds.ToString() + ")");
 				while (delay > 0)
 				{
 					yield return new WaitForFixedUpdate();
 					delay -= Time.fixedDeltaTime;
-					var ii = Mathf.CeilToInt(delay);
-					if (i != ii)
+					var seconds = Mathf.CeilToInt(delay);
+					if (shownSeconds != seconds)
 					{
-						i = ii;
-						MiniGameHelper.SetUILabelText(label, baseText + "(" + i.ToString() + ")");
+						shownSeconds = seconds;
+						MiniGameHelper.SetUILabelText(label, baseText + "(" + shownSeconds.ToString() + ")");
 					}
 				}
 				// The base text is restored before the button becomes usable again.

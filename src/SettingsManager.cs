@@ -36,13 +36,13 @@ public class SettingsManager : ManagerBase
 	{
 		get
 		{
-			return PlayerPrefs.GetInt("Sound", 1) == 1 ? true : false;
+			return PlayerPrefs.GetInt("Sound", 1) == 1;
 		}
 		set
 		{
 			// Writes, saves and raises the event only when the stored value changes, so setting
 			// the same value again stays silent. A missing key reads as enabled.
-			if (((PlayerPrefs.GetInt("Sound", 1) == 1) ? 1 : 0) != ((value) ? 1 : 0))
+			if ((PlayerPrefs.GetInt("Sound", 1) == 1) != value)
 			{
 				PlayerPrefs.SetInt("Sound", value ? 1 : 0);
 				PlayerPrefs.Save();
@@ -58,12 +58,12 @@ public class SettingsManager : ManagerBase
 	{
 		get
 		{
-			return PlayerPrefs.GetInt("Music", 1) == 1 ? true : false;
+			return PlayerPrefs.GetInt("Music", 1) == 1;
 		}
 		set
 		{
 			// Same rule as sound: write and notify only on a real change, and default to enabled.
-			if (((PlayerPrefs.GetInt("Music", 1) == 1) ? 1 : 0) != ((value) ? 1 : 0))
+			if ((PlayerPrefs.GetInt("Music", 1) == 1) != value)
 			{
 				PlayerPrefs.SetInt("Music", value ? 1 : 0);
 				PlayerPrefs.Save();

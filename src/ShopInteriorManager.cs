@@ -99,14 +99,12 @@ public class ShopInteriorManager : ManagerBase
 	{
 		// Subscribed on enable and removed on disable, so the labels update only while this object
 		// is active.
-		GameManager.OnCoinsCountChange = (Action<int>)Delegate.Combine(GameManager.OnCoinsCountChange, 
-            new Action<int>(UpdateLabelCoinsCount));
-		GameManager.OnCrystalsCountChange = (Action<int>)Delegate.Combine(GameManager.OnCrystalsCountChange, 
-            new Action<int>(UpdateLabelCrystalsCount));
+		GameManager.OnCoinsCountChange += UpdateLabelCoinsCount;
+		GameManager.OnCrystalsCountChange += UpdateLabelCrystalsCount;
 
 		// GameManager may not exist yet on the first enable; the labels are then filled by the
 		// next count change.
-		if ((UnityEngine.Object)GameManager.Instance != (UnityEngine.Object)null)
+		if (GameManager.Instance != null)
 		{
 			UpdateLabelCoinsCount(GameManager.Instance.CurrentCoins);
 			UpdateLabelCrystalsCount(GameManager.Instance.CurrentCrystals);
@@ -115,10 +113,8 @@ public class ShopInteriorManager : ManagerBase
 
 	private void OnDisable()
 	{
-		GameManager.OnCoinsCountChange = (Action<int>)Delegate.Remove(GameManager.OnCoinsCountChange, 
-            new Action<int>(UpdateLabelCoinsCount));
-		GameManager.OnCrystalsCountChange = (Action<int>)Delegate.Remove(GameManager.OnCrystalsCountChange, 
-            new Action<int>(UpdateLabelCrystalsCount));
+		GameManager.OnCoinsCountChange -= UpdateLabelCoinsCount;
+		GameManager.OnCrystalsCountChange -= UpdateLabelCrystalsCount;
 	}
 
 	public override event ManagerBase.ManagerEvent OnManagerHide;
@@ -150,7 +146,7 @@ public class ShopInteriorManager : ManagerBase
 	        _collider.enabled = true;
 
 	        _tweenAlpha = TweenAlpha.Begin(this._panel.gameObject, 0.7f, 1f);
-	        _tweenAlpha.onFinished.Add(new EventDelegate(new EventDelegate.Callback(OnShowPopupFinished)));
+	        _tweenAlpha.onFinished.Add(new EventDelegate(OnShowPopupFinished));
 	        _tweenAlpha.method = UITweener.Method.EaseIn;
 
 	        _tweenCameraRotation = TweenRotation.Begin(RoomManager.Instance.cameraRoom.gameObject, 0.5f,
@@ -176,7 +172,7 @@ public class ShopInteriorManager : ManagerBase
             Destroy(_tweenCameraRotation);
 
 		_tweenAlpha = TweenAlpha.Begin(this._panel.gameObject, 0.7f, 0f);
-		_tweenAlpha.onFinished.Add(new EventDelegate(new EventDelegate.Callback(OnHidePopupFinished)));
+		_tweenAlpha.onFinished.Add(new EventDelegate(OnHidePopupFinished));
 		_tweenAlpha.method = UITweener.Method.EaseOut;
 
         _tweenCameraRotation = TweenRotation.Begin(RoomManager.Instance.cameraRoom.gameObject, 0.5f, 
@@ -237,9 +233,9 @@ public class ShopInteriorManager : ManagerBase
 
 	private void SetStep(int i)
 	{
-		bool flag1 = i == 1 ? true : false;
-		_rootStep1.SetActive(flag1);
-		_rootStep2.SetActive(!flag1);
+		bool isStep1 = i == 1;
+		_rootStep1.SetActive(isStep1);
+		_rootStep2.SetActive(!isStep1);
 	}
 
 	public void ClickButtonBack()
@@ -435,14 +431,12 @@ public class ShopInteriorManager : ManagerBase
 	{
 		// The message's second button is labelled with the refill text; its click is routed
 		// through OnClickButtonOk here and opens the bonus shop.
-		MessageManager.OnClickButtonOk = (Action)Delegate.Combine(MessageManager.OnClickButtonOk, 
-            new Action(OnMessageNoCrystalsClickButtonOk));
+		MessageManager.OnClickButtonOk += OnMessageNoCrystalsClickButtonOk;
 	}
 
 	private void OnMessageNoCrystalsHide(ManagerBase manager)
 	{
-		MessageManager.OnClickButtonOk = (Action)Delegate.Remove(MessageManager.OnClickButtonOk, 
-            new Action(OnMessageNoCrystalsClickButtonOk));
+		MessageManager.OnClickButtonOk -= OnMessageNoCrystalsClickButtonOk;
 	}
 
 	private void OnMessageNoCrystalsClickButtonOk()

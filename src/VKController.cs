@@ -21,7 +21,7 @@ public class VKController : MonoBehaviour
 		{
 			if( _instance == null )
 			{
-				UnityEngine.Object obj = Resources.Load("Room/Prefabs/VKController");
+				UnityEngine.Object obj = Resources.Load(Room_ConstContainer.VKCONTROLLER_PREFAB_PATH);
 				
 				if( obj == null )
 				{
@@ -138,15 +138,15 @@ public class VKController : MonoBehaviour
 		_vkapi.Call(new VKRequest{url = req, CallBackFunction = OnUserInfoUpload});
 	}
 
-	void OnUserInfoUpload(VKRequest arg1)
+	void OnUserInfoUpload(VKRequest resp)
 	{
-		if (arg1.error != null)
+		if (resp.error != null)
 		{
-			Debug.Log("Upload VK user Info error\n" + arg1.error);
+			Debug.Log("Upload VK user Info error\n" + resp.error);
 		}
 		else
 		{
-			var data = com.playGenesis.VkUnityPlugin.MiniJSON.Json.Deserialize(arg1.response) as Dictionary<string,object>;
+			var data = com.playGenesis.VkUnityPlugin.MiniJSON.Json.Deserialize(resp.response) as Dictionary<string,object>;
 			var users = (List<object>)data["response"];
 			if (users.Count >0)
 			{

@@ -106,12 +106,12 @@ public class WinPopup : ManagerBase {
             _tweenAlpha.onFinished.Add(new EventDelegate(OnShowPopupFinished));
             _tweenAlpha.method = UITweener.Method.EaseIn;
 
-            bool enabledTypePost = VKController.IsAuntificated || SA_Singleton<SPFacebook>.Instance.IsLoggedIn;
-            MiniGameHelper.SetUIWidgetVisible(_buttonPost, enabledTypePost);
-            _colliderButtonPost.enabled = enabledTypePost;
-            _buttonPost.SetState(enabledTypePost ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, true);
+            bool isPostEnabled = VKController.IsAuntificated || SA_Singleton<SPFacebook>.Instance.IsLoggedIn;
+            MiniGameHelper.SetUIWidgetVisible(_buttonPost, isPostEnabled);
+            _colliderButtonPost.enabled = isPostEnabled;
+            _buttonPost.SetState(isPostEnabled ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, true);
             // With Post hidden, Next is centred at x = 0.
-            _buttonNext.transform.localPosition = new Vector3(enabledTypePost ? _buttonNextDefaultLocalPosition.x : 0, _buttonNextDefaultLocalPosition.y, _buttonNextDefaultLocalPosition.z);
+            _buttonNext.transform.localPosition = new Vector3(isPostEnabled ? _buttonNextDefaultLocalPosition.x : 0, _buttonNextDefaultLocalPosition.y, _buttonNextDefaultLocalPosition.z);
 
             //расчитываем прогресс
             if (args != null && args.Length > 0) {
@@ -164,7 +164,7 @@ public class WinPopup : ManagerBase {
         }
 
         if (OnManagerShow != null) {
-            OnManagerShow(this as ManagerBase);
+            OnManagerShow(this);
         }
 
         // The experience animation starts only after the fade-in completes.
@@ -181,7 +181,7 @@ public class WinPopup : ManagerBase {
         }
 
         if (OnManagerHide != null) {
-            OnManagerHide(this as ManagerBase);
+            OnManagerHide(this);
         }
     }
 
@@ -191,7 +191,7 @@ public class WinPopup : ManagerBase {
         SetButtonState(_buttonPost, _colliderButtonPost, false);
         SetButtonState(_buttonNext, _colliderButtonNext, false);
 
-        string hashTag = GameManager.SpriteSet == Match3_Item_Sprite_Set.Education ? 
+        string textSocial = GameManager.SpriteSet == Match3_Item_Sprite_Set.Education ? 
             LocalizationManager.Instance.GetText("MessageWin_ScreenshotMatch3EducationOnSoc") : 
             GameManager.SpriteSet == Match3_Item_Sprite_Set.Food ? 
             LocalizationManager.Instance.GetText("MessageWin_ScreenshotMatch3FoodOnSoc") : 
@@ -204,7 +204,7 @@ public class WinPopup : ManagerBase {
         // callback. The layer is one above the popup so the sharing dialog stacks on top.
         PostingManager.OnFinished += OnPostingFinished;
         PostingManager._layer = _layer + 1;
-        PostingManager.Share(false, false, _labelCongratulations.text, LocalizationManager.Instance.GetText("MessageWin_ButtonPost"), LocalizationManager.Instance.GetText("Room_MessageClose"), hashTag);
+        PostingManager.Share(false, false, _labelCongratulations.text, LocalizationManager.Instance.GetText("MessageWin_ButtonPost"), LocalizationManager.Instance.GetText("Room_MessageClose"), textSocial);
     }
 
     public void ClickButtonNext() {
@@ -300,16 +300,16 @@ public class WinPopup : ManagerBase {
         else {
             // Other sets count progress in percent, so 30 becomes 0.3. The bar stops at full with
             // no level wrap, again over about two seconds.
-            float _add = _addProgress * 0.01f;
-            float speed = _add * 0.5f;
+            float addFraction = _addProgress * 0.01f;
+            float speed = addFraction * 0.5f;
 
-            while (_add > 0 && _progressExperience.value < 1) {
+            while (addFraction > 0 && _progressExperience.value < 1) {
                 float add = Time.deltaTime * speed;
-                if (add > _add) {
-                    add = _add;
+                if (add > addFraction) {
+                    add = addFraction;
                 }
 
-                _add -= add;
+                addFraction -= add;
                 _progressExperience.value += add;
                 _particleSparks.transform.position = _progressExperience.thumb.transform.position;
 
