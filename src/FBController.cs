@@ -13,14 +13,14 @@ public class FBController : MonoBehaviour
             // Instantiate runs Awake on the copy, which assigns _instance, so the getter can
             // return it right after. It returns null when the prefab is missing.
             if (!_instance) {
-                GameObject _fbc = Resources.Load("Room/Prefabs/FBController") as GameObject;
+                GameObject _fbc = Resources.Load(Room_ConstContainer.FBCONTROLLER_PREFAB_PATH) as GameObject;
 
                 if (!_fbc) {
                     Debug.LogWarning("FBController prefab not exist on path: Room/Prefabs/FBController");
                     return null;
                 }
 
-                _fbc = Instantiate(_fbc) as GameObject;
+                _fbc = Instantiate(_fbc);
                 _fbc.name = "FBController";
             }
 

@@ -85,11 +85,11 @@ public class MainMenuManager : MonoBehaviour
 
         if (DataLoader.LoadedProgressData.tutorial1Finished)
         {
-            SceneManager.LoadScene("Match3_Room");
+            SceneManager.LoadScene(Room_ConstContainer.SCENE_ROOM_NAME);
         }
         else
         {
-            SceneManager.LoadScene("Tutorial_1");
+            SceneManager.LoadScene(Room_ConstContainer.SCENE_TUTORIAL1_NAME);
         }
     }
 
@@ -134,7 +134,7 @@ public class MainMenuManager : MonoBehaviour
     {
         MusicManager.PlayOneShot(Room_AudioClipType.ClickButton);
 
-        Application.OpenURL("https://studio.example/support");
+        Application.OpenURL(Room_ConstContainer.APPLICATION_SUPPORT_PATH);
     }
 
     void OnSoundStateChange(bool b)

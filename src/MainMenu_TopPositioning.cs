@@ -25,7 +25,7 @@ public class MainMenu_TopPositioning : MonoBehaviour
 
         _buttonSmall1.transform.localPosition = new Vector3((int)-(x * 2), _buttonSmall1.transform.localPosition.y, _buttonSmall1.transform.localPosition.z);
         _buttonSmall2.transform.localPosition = new Vector3((int)-(x * 1), _buttonSmall2.transform.localPosition.y, _buttonSmall2.transform.localPosition.z);
-        _buttonSmall3.transform.localPosition = new Vector3((int)0, _buttonSmall3.transform.localPosition.y, _buttonSmall3.transform.localPosition.z);
+        _buttonSmall3.transform.localPosition = new Vector3(0, _buttonSmall3.transform.localPosition.y, _buttonSmall3.transform.localPosition.z);
         _buttonBig.transform.localPosition = new Vector3((int)(x * 1.5f), _buttonBig.transform.localPosition.y, _buttonBig.transform.localPosition.z);
     }
 }

@@ -32,7 +32,7 @@ public class Match3_EffectsManager : MonoBehaviour {
 		if (_instance == null)
 			return;
 		
-		var gmObj = MiniGameHelper.InstanceObject("Particles/Prefabs/Match3_ElectricityBoltTexture", Match3_Field.Instance.transform);
+		var gmObj = MiniGameHelper.InstanceObject(Match3_ConstContainer.PARTICLE_LINEDESTROYER_PATH, Match3_Field.Instance.transform);
 
 		if (gmObj != null)
 		{
@@ -56,7 +56,7 @@ public class Match3_EffectsManager : MonoBehaviour {
 		if (_instance == null)
 			return;
 		
-		var gmObj = MiniGameHelper.InstanceObject("Particles/Prefabs/Match3_Bubble", _instance.transform);
+		var gmObj = MiniGameHelper.InstanceObject(Match3_ConstContainer.PARTICLE_BUBBLE_PATH, _instance.transform);
 
 		if (gmObj != null)
 		{
@@ -69,7 +69,7 @@ public class Match3_EffectsManager : MonoBehaviour {
 		if (_instance == null)
 			return;
 
-		var gmObj = MiniGameHelper.InstanceObject("Particles/Prefabs/Match3_Stars", _instance.transform);
+		var gmObj = MiniGameHelper.InstanceObject(Match3_ConstContainer.PARTICLE_STARS_PATH, _instance.transform);
 
 		if (gmObj != null)
 		{
@@ -82,7 +82,7 @@ public class Match3_EffectsManager : MonoBehaviour {
 		if (_instance == null)
 			return;
 		
-		var gmObj = MiniGameHelper.InstanceObject("Particles/Prefabs/Match3_Firework", _instance.transform);
+		var gmObj = MiniGameHelper.InstanceObject(Match3_ConstContainer.PARTICLE_FIREWORK_PATH, _instance.transform);
 
 		if (gmObj != null)
 		{

@@ -63,7 +63,7 @@ public static class MiniGameHelper
 		GameObject prefab = Resources.Load(path) as GameObject;
 		if (prefab == null) return null;
 
-		GameObject obj = Object.Instantiate(prefab) as GameObject;
+		GameObject obj = Object.Instantiate(prefab);
 		if (parent != null)
 		{
 			obj.transform.parent = parent;

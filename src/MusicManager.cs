@@ -67,7 +67,7 @@ public class MusicManager : MonoBehaviour
             {
                 // Lazy creation from the prefab: the prefab's own Awake assigns the instance, so
                 // the getter depends on that component being on the prefab.
-                UnityEngine.Object prefab = Resources.Load("Room/Prefabs/MusicManager");
+                UnityEngine.Object prefab = Resources.Load(Room_ConstContainer.MUSICMANAGER_PREFAB_PATH);
                 if(prefab == null)
                 {
                     Debug.LogWarning("MusicManager prefab not exist on path: Room/Prefabs/MusicManager");

@@ -91,10 +91,10 @@ public class NeedsHUDManager : MonoBehaviour
     {
         _spriteButtonFoodRound.fillAmount = FoodValue;
 
-        MiniGameHelper.SetUIWidgetColor(_spriteButtonFoodCircle, FoodValue >= .75f ? colorCircleHigh : FoodValue <= .25f ? colorCircleLow : colorCircleMiddle);
-        MiniGameHelper.SetUIWidgetColor(_spriteButtonFoodRound, FoodValue >= .75f ? colorRoundHigh : FoodValue <= .25f ? colorRoundLow : colorRoundMiddle);
+        MiniGameHelper.SetUIWidgetColor(_spriteButtonFoodCircle, FoodValue >= Room_ConstContainer.NEED_YELLOW_LINE ? colorCircleHigh : FoodValue <= Room_ConstContainer.NEED_RED_LINE ? colorCircleLow : colorCircleMiddle);
+        MiniGameHelper.SetUIWidgetColor(_spriteButtonFoodRound, FoodValue >= Room_ConstContainer.NEED_YELLOW_LINE ? colorRoundHigh : FoodValue <= Room_ConstContainer.NEED_RED_LINE ? colorRoundLow : colorRoundMiddle);
 
-        if(FoodValue >= .75f)
+        if(FoodValue >= Room_ConstContainer.NEED_YELLOW_LINE)
         {
             // The particle object may start hidden, so it is shown before Play; Stop leaves it
             // visible but without new particles.
@@ -112,10 +112,10 @@ public class NeedsHUDManager : MonoBehaviour
     {
         _spriteButtonHealthRound.fillAmount = HealthValue;
 
-        MiniGameHelper.SetUIWidgetColor(_spriteButtonHealthCircle, HealthValue >= .75f ? colorCircleHigh : HealthValue <= .25f ? colorCircleLow : colorCircleMiddle);
-        MiniGameHelper.SetUIWidgetColor(_spriteButtonHealthRound, HealthValue >= .75f ? colorRoundHigh : HealthValue <= .25f ? colorRoundLow : colorRoundMiddle);
+        MiniGameHelper.SetUIWidgetColor(_spriteButtonHealthCircle, HealthValue >= Room_ConstContainer.NEED_YELLOW_LINE ? colorCircleHigh : HealthValue <= Room_ConstContainer.NEED_RED_LINE ? colorCircleLow : colorCircleMiddle);
+        MiniGameHelper.SetUIWidgetColor(_spriteButtonHealthRound, HealthValue >= Room_ConstContainer.NEED_YELLOW_LINE ? colorRoundHigh : HealthValue <= Room_ConstContainer.NEED_RED_LINE ? colorRoundLow : colorRoundMiddle);
 
-        if(HealthValue >= .75f)
+        if(HealthValue >= Room_ConstContainer.NEED_YELLOW_LINE)
         {
             MiniGameHelper.SetGameObjectVisible(_particleLightbreathHealth.gameObject, true);
             
@@ -131,10 +131,10 @@ public class NeedsHUDManager : MonoBehaviour
     {
         _spriteButtonSmileRound.fillAmount = SmileValue;
 
-        MiniGameHelper.SetUIWidgetColor(_spriteButtonSmileCircle, SmileValue >= .75f ? colorCircleHigh : SmileValue <= .25f ? colorCircleLow : colorCircleMiddle);
-        MiniGameHelper.SetUIWidgetColor(_spriteButtonSmileRound, SmileValue >= .75f ? colorRoundHigh : SmileValue <= .25f ? colorRoundLow : colorRoundMiddle);
+        MiniGameHelper.SetUIWidgetColor(_spriteButtonSmileCircle, SmileValue >= Room_ConstContainer.NEED_YELLOW_LINE ? colorCircleHigh : SmileValue <= Room_ConstContainer.NEED_RED_LINE ? colorCircleLow : colorCircleMiddle);
+        MiniGameHelper.SetUIWidgetColor(_spriteButtonSmileRound, SmileValue >= Room_ConstContainer.NEED_YELLOW_LINE ? colorRoundHigh : SmileValue <= Room_ConstContainer.NEED_RED_LINE ? colorRoundLow : colorRoundMiddle);
 
-        if(SmileValue >= .75f)
+        if(SmileValue >= Room_ConstContainer.NEED_YELLOW_LINE)
         {
             MiniGameHelper.SetGameObjectVisible(_particleLightbreathSmile.gameObject, true);
             
@@ -254,15 +254,15 @@ public class NeedsHUDManager : MonoBehaviour
             RoomManager.Instance.ShowPopup(PopupType.Message, 0, paramArray, null, null, false);
         }
         else
-        if(GameManager.Instance.CurrentFood < 0.75f)
+        if(GameManager.Instance.CurrentFood < Room_ConstContainer.NEED_YELLOW_LINE)
         {
             PlayFoodButtonAnimation();
         }
-        else if(GameManager.Instance.CurrentHealth < 0.75f)
+        else if(GameManager.Instance.CurrentHealth < Room_ConstContainer.NEED_YELLOW_LINE)
         {
             PlayHealthButtonAnimation();
         }
-        else if(GameManager.Instance.CurrentSmile < .75f)
+        else if(GameManager.Instance.CurrentSmile < Room_ConstContainer.NEED_YELLOW_LINE)
         {
             PlaySmileButtonAnimation();
         }

@@ -76,13 +76,12 @@ public class NetManager : MonoBehaviour
 	{
 		if( Application.internetReachability != NetworkReachability.NotReachable )
 		{
-			string idolUniqueID = SystemInfo.deviceUniqueIdentifier;
 			WWWForm form = new WWWForm();
 			form.AddField("data", data );
-			form.AddField("imei", idolUniqueID);
+			form.AddField("imei", SystemInfo.deviceUniqueIdentifier);
 			form.AddField("action", "set");
 			
-			WWW w = new WWW( "http://admin.studio.example/api/game-server-tamagochi/v1/" , form);
+			WWW w = new WWW( Room_ConstContainer.SERVER_URL , form);
 		
 			if( _instance != null )
 			{
@@ -98,12 +97,11 @@ public class NetManager : MonoBehaviour
 
 	public void ResetBonuses()																						// Сброс подарков, 
 	{
-		string idolUniqueID = SystemInfo.deviceUniqueIdentifier;
 		WWWForm form = new WWWForm();
-		form.AddField("imei", idolUniqueID);
+		form.AddField("imei", SystemInfo.deviceUniqueIdentifier);
 		form.AddField("action", "everydaybonusreset");
 		
-		WWW w = new WWW( "http://admin.studio.example/api/game-server-tamagochi/v1/" , form);
+		WWW w = new WWW( Room_ConstContainer.SERVER_URL , form);
 	}
 	
 	IEnumerator StartSaveCoroutine(WWW www)
@@ -132,12 +130,11 @@ public class NetManager : MonoBehaviour
 		isCoroutineLoadWorking = true;
 		if( OnLoadingStateChanged != null ) OnLoadingStateChanged(isCoroutineLoadWorking);
 		
-		string idolUniqueID = SystemInfo.deviceUniqueIdentifier;
 		WWWForm form = new WWWForm();
-		form.AddField("imei", idolUniqueID);
+		form.AddField("imei", SystemInfo.deviceUniqueIdentifier);
 		form.AddField("action", "get");
 
-		WWW www = new WWW( "http://admin.studio.example/api/game-server-tamagochi/v1/" , form);
+		WWW www = new WWW( Room_ConstContainer.SERVER_URL , form);
 
 
 		float time = 3.0f;
@@ -165,12 +162,11 @@ public class NetManager : MonoBehaviour
 
 	IEnumerator GetBonusesCoroutine()																		// Проверка бонусов
 	{
-		string idolUniqueID = SystemInfo.deviceUniqueIdentifier;
 		WWWForm form = new WWWForm();
-		form.AddField("imei", idolUniqueID);
+		form.AddField("imei", SystemInfo.deviceUniqueIdentifier);
 		form.AddField("action", "everydaybonus");
 		
-		WWW www = new WWW( "http://admin.studio.example/api/game-server-tamagochi/v1/" , form);
+		WWW www = new WWW( Room_ConstContainer.SERVER_URL , form);
 		
 		
 		float time = 3.0f;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class ProgressData {	
 	public bool isNewGame;
 	
-	public string nameOfHero = "Toma1";
+	public string nameOfHero = Room_ConstContainer.TOMA1_NAME_OF_HERO;
 	public int currentCoins;
 	public int currentCoinsSpentOnClothes;
 	public int currentDiamonds;

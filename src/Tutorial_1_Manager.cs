@@ -160,7 +160,7 @@ public class Tutorial_1_Manager : MonoBehaviour
         // Marks the tutorial finished before leaving, so it is not shown again.
         DataLoader.LoadedProgressData.tutorial1Finished = true;
         GameManager.isTutorial = false;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Match3_Room");
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Room_ConstContainer.SCENE_ROOM_NAME);
     }
 
     public void ClickButtonStartTutorial()
@@ -459,7 +459,7 @@ public class Tutorial_1_Manager : MonoBehaviour
             case 17:
                 DataLoader.LoadedProgressData.tutorial1Finished = true;
                 GameManager.isTutorial = false;
-                UnityEngine.SceneManagement.SceneManager.LoadScene("Match3_Room");
+                UnityEngine.SceneManagement.SceneManager.LoadScene(Room_ConstContainer.SCENE_ROOM_NAME);
                 break;
         }
     }
