@@ -356,12 +356,12 @@ public class NeedsHUDManager : MonoBehaviour
            if(VKController.IsAuntificated)
            {
                 VKController.OnSharingComplete += OnSharingVKComplete;
-                VKController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, LocalizationManager.Instance.GetText("Room_MessageScreenshot") +" https://studio.example/r.php?app=tomamatch3");
+                VKController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, LocalizationManager.Instance.GetText("Room_MessageScreenshot") + " " + Room_ConstContainer.APPLICATION_PATH);
            }
            else if(SA_Singleton<SPFacebook>.Instance.IsLoggedIn)
            {
                 FBController.OnSharingComplete += OnSharingFBComplete;
-                FBController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, LocalizationManager.Instance.GetText("Room_MessageScreenshot") + " https://studio.example/r.php?app=tomamatch3");
+                FBController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, LocalizationManager.Instance.GetText("Room_MessageScreenshot") + " " + Room_ConstContainer.APPLICATION_PATH);
            }
            else
            {
