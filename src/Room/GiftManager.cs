@@ -80,7 +80,7 @@ namespace Room
 				_tweenAlpha = TweenAlpha.Begin(_panel.gameObject, 0.7f, 1f);
 				_tweenAlpha.onFinished.Add(new EventDelegate(OnShowPopupFinished));
 				_tweenAlpha.method = UITweener.Method.EaseIn;
-				_particlesStartNonGrafity = MiniGameHelper.InstanceObject<ParticleSystem>("Particles/Prefabs/StarsNonGravity", transform);
+				_particlesStartNonGrafity = MiniGameHelper.InstanceObject<ParticleSystem>(Room_ConstContainer.PARTICLE_STARSNONGRAVITY_PATH, transform);
 				if(_particlesStartNonGrafity)
 				{
 					_particlesStartNonGrafity.Play();
@@ -152,7 +152,7 @@ namespace Room
 			{
 				_particlesStartNonGrafity.Stop();
 			}
-			MiniGameHelper.InstanceObject("Particles/Prefabs/Stars40", transform);
+			MiniGameHelper.InstanceObject(Room_ConstContainer.PARTICLE_STARS40_PATH, transform);
         }
 
 		public void ClickBoxes()

@@ -40,7 +40,7 @@ namespace Room
 		#region PRIVATE_VARS
 		private bool _canGrowUp = false;
 		private float _timeSun = 0;
-		private float _timeL = 100;
+		private float _timeLabel = 100;
 		#endregion
 
 		#region MONO_BEHAVIOUR_METHODS
@@ -76,7 +76,7 @@ namespace Room
 			GameManager.OnNeedChanged -= UpdateParticleGrowUpButton;
 			// Restarting at zero means the first label/icon swap comes 15 seconds after
 			// re-enabling, and the HUD restarts from label shown, icon hidden.
-			_timeL = 0;
+			_timeLabel = 0;
 			MiniGameHelper.SetUIWidgetAlpha(_spriteHero, 0);
 			MiniGameHelper.SetUIWidgetAlpha(_labelLevel, 1);
 		}
@@ -88,13 +88,13 @@ namespace Room
 
 		private void FixedUpdate()
 		{
-			_timeL += Time.fixedDeltaTime;
+			_timeLabel += Time.fixedDeltaTime;
 			// Every 15 seconds the label and hero icon swap places; heroes that cannot evolve
 			// further only ever show the label.
-			if (_timeL > 15)
+			if (_timeLabel > 15)
 			{
-				_timeL = 0;
-				if (HeroBase.Instance == null || HeroBase.Instance as HeroToma4 is HeroToma4)
+				_timeLabel = 0;
+				if (HeroBase.Instance == null || HeroBase.Instance is HeroToma4)
 				{
 					if (_spriteHero.alpha > 0.5f)
 					{
@@ -158,8 +158,8 @@ namespace Room
 			string spriteName = string.Empty;
 			if (HeroBase.Instance != null)
 			{
-				bool isToma1 = HeroBase.Instance as HeroToma1 is HeroToma1;
-				bool isToma2 = HeroBase.Instance as HeroToma2 is HeroToma2;
+				bool isToma1 = HeroBase.Instance is HeroToma1;
+				bool isToma2 = HeroBase.Instance is HeroToma2;
 				if (isToma1)
 				{
 					spriteName = "IconToma2";
@@ -169,8 +169,8 @@ namespace Room
 					spriteName = "IconToma4";
 				}
 				// Toma1 may evolve from level 5, Toma2 from level 15; other hero types never do.
-				if (GameManager.Instance.CurrentLevel >= 5 && isToma1 ||
-					GameManager.Instance.CurrentLevel >= 15 && isToma2)
+				if (GameManager.Instance.CurrentLevel >= Room_ConstContainer.LEVEL_GROW_UP_TOMA1 && isToma1 ||
+					GameManager.Instance.CurrentLevel >= Room_ConstContainer.LEVEL_GROW_UP_TOMA2 && isToma2)
 				{
 					_canGrowUp = true;
 				}
@@ -215,11 +215,11 @@ namespace Room
 			// The bar measures total experience against the experience needed for the evolve
 			// level; without a hero or for other types the fixed 100000 is used.
 			var maxValue = HeroBase.Instance == null ? 100000 :
-				HeroBase.Instance as HeroToma1 is HeroToma1 ? GameManager.Instance.experience.GetGlobalExperienceForCurrentLevel(5):
-				HeroBase.Instance as HeroToma2 is HeroToma2 ? GameManager.Instance.experience.GetGlobalExperienceForCurrentLevel(15):
+				HeroBase.Instance is HeroToma1 ? GameManager.Instance.experience.GetGlobalExperienceForCurrentLevel(Room_ConstContainer.LEVEL_GROW_UP_TOMA1):
+				HeroBase.Instance is HeroToma2 ? GameManager.Instance.experience.GetGlobalExperienceForCurrentLevel(Room_ConstContainer.LEVEL_GROW_UP_TOMA2):
 				100000;
 
-			var resultProgress = (float)CurrentProgressLevel / (float)maxValue;
+			var resultProgress = (float)CurrentProgressLevel / maxValue;
 			// The lower bound of 0.03 keeps a sliver of the bar visible at zero experience.
 			_progressLevel.value = Mathf.Clamp(resultProgress, 0.03f, 1);
 		}
@@ -229,7 +229,7 @@ namespace Room
 			float MinValue = Mathf.Min(FoodValue, HealthValue, SmileValue);
 			// The level-up hint appears only when food, health and smile are all at least 0.75 and
 			// the level is not already high.
-			if (MinValue < 0.75f || GameManager.Instance.experience.IsHighLevel(GameManager.Instance.CurrentLevel))
+			if (MinValue < Room_ConstContainer.NEED_YELLOW_LINE || GameManager.Instance.experience.IsHighLevel(GameManager.Instance.CurrentLevel))
 			{
 				if (_particleGrowUpButton != null && _particleGrowUpButton.isPlaying)
 				{

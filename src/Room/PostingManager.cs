@@ -306,7 +306,7 @@ namespace Room
 				{
 					VKController.OnSharingComplete += OnSharingVKFinished;
 
-					VKController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, _textSocial+" https://studio.example/r.php?app=tomamatch3");
+					VKController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, _textSocial + " " + Room_ConstContainer.APPLICATION_PATH);
 
 					return;
 				}
@@ -316,7 +316,7 @@ namespace Room
 					{
 						FBController.OnSharingComplete += OnSharingFBFinished;
 
-						FBController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, _textSocial + " https://studio.example/r.php?app=tomamatch3");
+						FBController.Instance.PostScreenshot(ScreenshotsManager.Screenshot, _textSocial + " " + Room_ConstContainer.APPLICATION_PATH);
 
 						return;
 					}

@@ -119,7 +119,7 @@ namespace Room
 
 		private IEnumerator ShowGiftCoroutine(List<Gift> list)
 		{
-			// Polls every 5 seconds until the board exists and is in the Game state, so gifts only
+			// Polls every 5 seconds until the board exists and is in the Play state, so gifts only
 			// appear once play has started.
 			while (Match3_Manager.Instance == null || Match3_Manager.Instance.GameState != Match3_GameState.Play)
 			{

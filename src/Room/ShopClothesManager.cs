@@ -488,7 +488,7 @@ namespace Room
 		
 		public override void SetBlock(bool b)
 		{
-			MiniGameHelper.SetUIWidgetVisible(_widgetBlock, b != false);
+			MiniGameHelper.SetUIWidgetVisible(_widgetBlock, b);
 		}
 
 		////////////////////////////////

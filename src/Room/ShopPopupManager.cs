@@ -52,7 +52,7 @@ namespace Room
 		        _collider.enabled = true;
 
 		        this._tweenScalePopup = TweenScale.Begin(_rootMenu, 0.8f, Vector3.one);
-		        this._tweenScalePopup.onFinished.Add(new EventDelegate(new EventDelegate.Callback(OnShowPopupFinished)));
+		        this._tweenScalePopup.onFinished.Add(new EventDelegate(OnShowPopupFinished));
 		        this._tweenScalePopup.method = UITweener.Method.BounceIn;
 		    }
 		    catch (Exception e)
@@ -72,7 +72,7 @@ namespace Room
 		    }
 
 			this._tweenScalePopup = TweenScale.Begin(_rootMenu, 0.6f, Vector3.zero);
-			this._tweenScalePopup.onFinished.Add(new EventDelegate(new EventDelegate.Callback(OnHidePopupFinished)));
+			this._tweenScalePopup.onFinished.Add(new EventDelegate(OnHidePopupFinished));
 			this._tweenScalePopup.method = UITweener.Method.EaseIn;
 		}
 
@@ -120,7 +120,7 @@ namespace Room
 			// This menu starts hiding before the target shop opens at layer 0, so the two
 			// animations overlap.
 			HidePopup();
-			this.managerRoom.ShowPopup(PopupType.ShopBonuses, 0, new object[1]
+			this.managerRoom.ShowPopup(PopupType.ShopBonuses, 0, new object[]
 			{
 				true
 			});
@@ -143,7 +143,7 @@ namespace Room
 
 			MusicManager.PlayOneShot(Room_AudioClipType.ClickButton);
 			HidePopup();
-			this.managerRoom.ShowPopup(PopupType.ShopInterior, 0, (object[])null);
+			this.managerRoom.ShowPopup(PopupType.ShopInterior, 0, null);
 		}
     }
 }
