@@ -25,12 +25,12 @@ public abstract class GameTest : IDisposable
     static GameTest()
     {
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
-        UnityEngine.Random.InitState(1);
     }
 
     protected GameTest()
     {
         PlayerLoop.Reset();
+        UnityEngine.Random.InitState(1);
         if (Directory.Exists(Data)) Directory.Delete(Data, true);
         Application.persistentDataPath = Data;
         server = GameServerStandIn.Start(Port);
