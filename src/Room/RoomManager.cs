@@ -244,9 +244,10 @@ namespace Room
 			{
 				_dicTasks.Remove(task.layer);
 				// The layer below now on top shows its next task if none of its own is open.
-				if (TasksCount > 0 && !_dicCurrentTasks.ContainsKey(GetMaxLayer()))
+				int topLayer = GetMaxLayer();
+				if (TasksCount > 0 && !_dicCurrentTasks.ContainsKey(topLayer))
 				{
-					ShowTask(_dicTasks[GetMaxLayer()][0]);
+					ShowTask(_dicTasks[topLayer][0]);
 				}
 			}
 			else
